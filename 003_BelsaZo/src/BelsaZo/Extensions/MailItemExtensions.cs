@@ -1,0 +1,257 @@
+using BelsaZo.Models;
+using RalbeTec.Core.DTO;
+using RalbeTec.Core.Helpers;
+using System;
+using System.Collections.Generic;
+using Outlook = Microsoft.Office.Interop.Outlook;
+using Word = Microsoft.Office.Interop.Word;
+using RalbeTec.Core;
+
+namespace BelsaZo.Extensions
+{
+    /// <summary>
+    /// Helpers for reading and writing hidden properties on a mail item and for collecting its
+    /// recipients and writing share details into its body.
+    /// </summary>
+    public static class MailItemExtensions
+    {
+        /// <summary>
+        /// MAPI named-property prefix; the property name is appended to it, so the same name always
+        /// maps to the same hidden property.
+        /// </summary>
+        public const string PROPERTY_URL = "http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/";
+
+        /// <summary>
+        /// Failures are logged and swallowed, so a caller cannot tell whether the value was stored.
+        /// </summary>
+        public static void AddUserDefinedProperty(this Outlook.MailItem mailItem, string propertyName, object propertyValue)
+        {
+            try
+            {
+                mailItem.PropertyAccessor.SetProperty(PROPERTY_URL + propertyName, propertyValue);
+            }
+            catch (System.Exception ex)
+            {
+                Logger.LogError("ERROR: AddUserDefinedProperty", ex);
+            }
+        }
+
+        /// <summary>
+        /// Returns null both when reading fails and when the property was never set, since
+        /// GetProperty throws for a missing property.
+        /// </summary>
+        public static string GetUserDefinedProperty(this Outlook.MailItem mailItem, string propertyName)
+        {
+            try
+            {
+                return Convert.ToString(mailItem.PropertyAccessor.GetProperty(PROPERTY_URL + propertyName));
+            }
+            catch (System.Exception ex)
+            {
+                Logger.LogError("ERROR: GetUserDefinedProperty", ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Creates a text user property that is not added to the folder fields; the value is stored
+        /// as text.
+        /// </summary>
+        public static void AddCustomProperty(this Outlook.MailItem mailItem, string propertyName, object propertyValue)
+        {
+            try
+            {
+                mailItem.UserProperties.Add(propertyName, Outlook.OlUserPropertyType.olText, false, 1).Value = propertyValue;
+            }
+            catch (System.Exception ex)
+            {
+                Logger.LogError("ERROR: AddCustomProperty", ex);
+            }
+
+        }
+
+        /// <summary>
+        /// Returns null when the property is absent or reading fails; an existing empty value comes
+        /// back as an empty string.
+        /// </summary>
+        public static string GetCustomProperty(this Outlook.MailItem mailItem, string propertyName)
+        {
+            try
+            {
+                Outlook.UserProperty property = mailItem.UserProperties.Find(propertyName);
+                if (property != null)
+                {
+                    return Convert.ToString(property.Value);
+                }
+                return null;
+            }
+            catch (System.Exception ex)
+            {
+                Logger.LogError("ERROR: GetCustomProperty", ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// One entry per recipient in order, including empty strings for recipients without an
+        /// address.
+        /// </summary>
+        public static List<string> GetRecipientsAddress(this Outlook.MailItem mailItem)
+        {
+            List<string> recipients = new List<string>();
+            foreach (Outlook.Recipient recipient in mailItem.Recipients)
+            {
+                recipients.Add(recipient.GetSmtpAddress());
+            }
+
+            return recipients;
+        }
+
+        public static List<RecipientInfo> GetRecipientsDetail(this Outlook.MailItem mailItem)
+        {
+            var recipients = new List<RecipientInfo>();
+            foreach (Outlook.Recipient rec in mailItem.Recipients)
+            {
+                RecipientInfo recipient = new RecipientInfo
+                {
+                    Email = rec.GetSmtpAddress(),
+                };
+
+                // Any type other than CC or BCC, including the originator type, is reported as To.
+                if (rec.Type == (int)Outlook.OlMailRecipientType.olCC)
+                    recipient.Type = RecipientType.Cc;
+                else if (rec.Type == (int)Outlook.OlMailRecipientType.olBCC)
+                    recipient.Type = RecipientType.Bcc;
+                else
+                    recipient.Type = RecipientType.To;
+
+                recipients.Add(recipient);
+            }
+
+            return recipients;
+        }
+
+        /// <summary>
+        /// Recipients whose name is empty or is an address are left out, so the count can be lower
+        /// than the recipient count.
+        /// </summary>
+        public static List<string> GetRecipientsName(this Outlook.MailItem mailItem)
+        {
+            List<string> recipients = new List<string>();
+            foreach (var item in mailItem.Recipients)
+            {
+                string name = (item as Outlook.Recipient).GetRecipientName();
+                if (!string.IsNullOrEmpty(name))
+                    recipients.Add(name);
+            }
+
+            return recipients;
+        }
+        /// <summary>
+        /// Writes a bulleted "Link n:" paragraph per upload, then optional expiry, email/password
+        /// and zip password lines, and a closing rule. Expiry, recipient and zip password are taken
+        /// from the first link only, so links must be non-empty when any flag is set, and Expiry
+        /// must have a value when hasExpiry is true.
+        /// </summary>
+        private static void InsertLinks(Word.Document document, ref Word.Range range, List<UploadedFileInfo> links, bool hasExpiry, bool hasFtp, bool hasPassword)
+        {
+            int cnt = 1;
+
+            object missing = System.Reflection.Missing.Value;
+
+            var par = range.Paragraphs.Add();
+            range = par.Range;
+
+            // Start of the first link paragraph, kept so the bullet format covers every link line
+            // once the loop has moved range forward.
+            object style = range.Start;
+
+            foreach (UploadedFileInfo link in links)
+            {
+                object textToDisplay = link.ShareInfo.Text;
+                object address = link.ShareInfo.Address;
+
+                // Each link gets its own new paragraph; range is reassigned so the next paragraph
+                // follows this one.
+                range = range.Paragraphs.Add().Range;
+                range.Text = $"Link {cnt}: ";
+
+                range.Hyperlinks.Add(range, ref address, ref missing, ref missing, ref textToDisplay, ref missing);
+                cnt++;
+                range.InsertParagraphAfter();
+            }
+            object end = range.End;
+
+            Word.Range linksRange = document.Range(ref style, ref end);
+            linksRange.ListFormat.ApplyBulletDefault(ref missing);
+
+            if (hasExpiry)
+            {
+                var par4 = range.Paragraphs.Add();
+                // Fixed en-US "g" format so the text reads the same on every machine, e.g.
+                // 3/14/2024 5:07 PM.
+                string expiryInfo = "Expiry: " + links[0].Expiry.Value.ToString("g", System.Globalization.CultureInfo.CreateSpecificCulture("en-US"));
+                par4.Range.InsertBefore(expiryInfo);
+
+                object expiryItalicBoldStartCharacter = par4.Range.Start;
+                // Covers only the label before the colon, e.g. "Expiry" is 6 characters, so only
+                // that word is bold italic.
+                object expiryItalicBoldEndCharacter = par4.Range.Start + expiryInfo.IndexOf(":");
+
+                Word.Range expiryItalicBoldRange =
+                                    document.Range(ref expiryItalicBoldStartCharacter, ref expiryItalicBoldEndCharacter);
+                expiryItalicBoldRange.Bold = 1;
+                expiryItalicBoldRange.Font.Italic = 1;
+
+                // 36 points indents the detail lines to sit under the bulleted links.
+                par4.Range.ParagraphFormat.LeftIndent = 36;
+            }
+
+            if (hasFtp)
+            {
+                var par0 = range.Paragraphs.Add();
+                string ftpEmail = "Email: " + links[0].Recipient.Email;
+                par0.Range.InsertBefore(ftpEmail);
+
+                object ftpItalicBoldStartCharacter0 = par0.Range.Start;
+                object ftpItalicBoldEndCharacter0 = par0.Range.Start + ftpEmail.IndexOf(":");
+
+                Word.Range ftpItalicBoldRange0 = document.Range(ref ftpItalicBoldStartCharacter0, ref ftpItalicBoldEndCharacter0);
+                ftpItalicBoldRange0.Bold = 1;
+                ftpItalicBoldRange0.Font.Italic = 1;
+                par0.Range.ParagraphFormat.LeftIndent = 36;
+
+                var par1 = range.Paragraphs.Add();
+                string ftpPassword = "Password: " + links[0].Recipient.Password;
+                par1.Range.InsertBefore(ftpPassword);
+
+                object ftpItalicBoldStartCharacter1 = par1.Range.Start;
+                object ftpItalicBoldEndCharacter1 = par1.Range.Start + ftpPassword.IndexOf(":");
+
+                Word.Range ftpItalicBoldRange1 =
+                                    document.Range(ref ftpItalicBoldStartCharacter1, ref ftpItalicBoldEndCharacter1);
+                ftpItalicBoldRange1.Bold = 1;
+                ftpItalicBoldRange1.Font.Italic = 1;
+                par1.Range.ParagraphFormat.LeftIndent = 36;
+            }
+
+            if (hasPassword)
+            {
+                var par2 = range.Paragraphs.Add();
+                string passwordInfo = "Zip Password: " + links[0].ZipPassword;
+                par2.Range.InsertBefore(passwordInfo);
+
+                object passwordItalicBoldStartCharacter = par2.Range.Start;
+                object passwordItalicBoldEndCharacter = par2.Range.Start + passwordInfo.IndexOf(":");
+
+                Word.Range passwordItalicBoldRange = document.Range(ref passwordItalicBoldStartCharacter, ref passwordItalicBoldEndCharacter);
+                passwordItalicBoldRange.Bold = 1;
+                passwordItalicBoldRange.Font.Italic = 1;
+                par2.Range.ParagraphFormat.LeftIndent = 36;
+            }
+
+            var par3 = range.Paragraphs.Add();
+            par3.Range.InsertBefore("__________________________________________________________\n");
+        }
+    }
+}

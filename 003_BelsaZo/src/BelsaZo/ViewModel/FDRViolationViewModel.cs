@@ -1,0 +1,203 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using BelsaZo.Events;
+using BelsaZo.Models;
+using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Threading;
+using RalbeTec.Core.DTO.FDR;
+using RalbeTec.Core.Helpers;
+using RalbeTec.Core.Services.Interface;
+using ValmeMex.ViewModel;
+
+namespace BelsaZo.ViewModel
+{
+    public class FDRViolationViewModel : ConfigModelBase
+    {
+        private IRalbeTecAccountService _ralbetecService;
+        private FarViewAction _action;
+        private bool _isEnabled;
+
+        public ObservableCollection<FileDetectionViolationGroups> FileDetectionList { get; set; }
+        public ObservableCollection<FileDetectionRuleModel> FileDetectionCollection { get; set; }
+
+        public FarViewAction Action
+        {
+            get => _action;
+            set
+            {
+                _action = value;
+                RaisePropertyChanged(() => Action);
+            }
+        }
+
+
+        public bool IsEnabled
+        {
+            get => _isEnabled;
+            set
+            {
+                _isEnabled = value;
+                RaisePropertyChanged(() => IsEnabled);
+            }
+        }
+        public FDRViolationViewModel(IRalbeTecAccountService ralbetecService, IConfigService configService)
+        {
+            _ralbetecService = ralbetecService;
+            ConfigService = configService;
+            FileDetectionList = new ObservableCollection<FileDetectionViolationGroups>();
+            FileDetectionCollection = new ObservableCollection<FileDetectionRuleModel>();
+            // Attach is the initial action until SetAction changes it.
+            Action = FarViewAction.Attach;
+        }
+
+
+        /// <summary>
+        /// async void is needed here because these methods are event handlers. Exceptions not
+        /// caught in UpdateRule surface on the synchronization context.
+        /// </summary>
+        private async void OnAuthorizedHandler(object sender, FileDetectionSelected e)
+        {
+            
+            await UpdateRule(Handlers.Authorized, e.Item);
+        }
+
+        private async void OnIgnoreHandler(object sender, FileDetectionSelected e)
+        {
+            
+            await UpdateRule(Handlers.Ignored, e.Item);
+        }
+
+        internal void RefreshCollection(System.Collections.Generic.List<FileDetectionViolation> rules)
+        {
+            FileDetectionList.Clear();
+            FileDetectionCollection.Clear();
+            // Violations are grouped by attachment, so each group in the list stands for one
+            // attachment with every rule it breaks. FileDetectionCollection holds a flat list of
+            // all the matched rules.
+            var collection = rules.GroupBy(t => t.Attachment).ToList();
+            foreach (var vRules in collection)
+            {
+                var key = vRules.Key;
+                var r = vRules.ToList();
+                foreach (var vRule in r)
+                {
+                    // Each violation must have a rule with the same Id in
+                    // Config.FileAttachmentRules. If none matches, FirstOrDefault returns null and
+                    // building the model throws.
+                    var vFileAttachmentRuleDto = Config.FileAttachmentRules.Where(t => t.Id == vRule.Id).FirstOrDefault();
+                    var rule = new FileDetectionRuleModel
+                    {
+                        Id = vFileAttachmentRuleDto.Id,
+                        Suffix = vFileAttachmentRuleDto.Suffix,
+                        Prefix = vFileAttachmentRuleDto.Prefix,
+                        Emails = string.Join(",", vFileAttachmentRuleDto.Emails),
+                        Directory = vFileAttachmentRuleDto.Directory,
+                        CreatedAt = vFileAttachmentRuleDto.CreatedAt,
+                        PrefixOp = vFileAttachmentRuleDto.PrefixOp,
+                        SuffixOp = vFileAttachmentRuleDto.SuffixOp,
+                        To = vFileAttachmentRuleDto.To,
+                        CC = vFileAttachmentRuleDto.Cc,
+                        BCC = vFileAttachmentRuleDto.Bcc,
+                        
+                    };
+
+                    rule.Inspect = rule.ToInspect();
+                    FileDetectionCollection.Add(rule);
+                }
+                var group = new FileDetectionViolationGroups { Key = key, Violations = r };
+                group.OnAuthorizedHandler += OnAuthorizedHandler;
+                group.OnIgnoreHandler += OnIgnoreHandler;
+                FileDetectionList.Add(group);
+            }
+
+            // A fresh list has no handled groups, so Continue starts disabled and nothing is busy.
+            IsActive = false;
+            IsEnabled = false;
+        }
+
+        internal void SetAction(FarViewAction action)
+        {
+            Action = action;
+        }
+
+        private async Task UpdateRule(Handlers handler, FileDetectionViolationGroups item)
+        {
+            var v = item;
+            if (handler == Handlers.Authorized)
+            {
+                Logger.LogInfo($"Authorized handler is called");
+                // Handlers are detached while the opposite flag is cleared and attached again
+                // afterwards. Clearing the flag presumably raises the group's event, and with the
+                // handlers attached that would run UpdateRule again for the opposite action.
+                v.OnAuthorizedHandler -= OnAuthorizedHandler;
+                v.OnIgnoreHandler -= OnIgnoreHandler;
+                v.IsIgnored = false;
+                v.OnAuthorizedHandler += OnAuthorizedHandler;
+                v.OnIgnoreHandler += OnIgnoreHandler;
+            }
+            else
+            {
+                Logger.LogInfo($"Ignore handler is called");
+                v.OnAuthorizedHandler -= OnAuthorizedHandler;
+                v.OnIgnoreHandler -= OnIgnoreHandler;
+                v.IsAuthorized = false;
+                v.OnAuthorizedHandler += OnAuthorizedHandler;
+                v.OnIgnoreHandler += OnIgnoreHandler;
+            }
+
+
+            var item1 = v;
+            if (item1 != null)
+            {
+                // IsActive stays true for the whole sequence of server calls, one await per
+                // violation, and is cleared only after the last call.
+                IsActive = true;
+                foreach (var vRule in item1.Violations)
+                {
+                    Logger.LogInfo($"Updating rule: {vRule.Id}");
+                    var rule = Config.FileAttachmentRules.Where(t => t.Id == vRule.Id).FirstOrDefault();
+                    // Ignoring removes each listed recipient from the rule's Emails; authorizing
+                    // appends them all, with no check for duplicates. Recipients are split on
+                    // comma, semicolon and CRLF, and empty entries are dropped.
+                    if (handler == Handlers.Ignored)
+                    {
+                        foreach (var recipient in vRule.Recipients
+                            .Split(new[] { ",", ";", "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries).ToList())
+                        {
+                            rule.Emails.Remove(recipient);
+                        }
+                    }
+                    else
+                    {
+                        rule.Emails.AddRange(vRule.Recipients
+                            .Split(new[] { ",", ";", "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries)
+                            .ToList());
+                    }
+
+
+                    // A failed server update is only logged, so the loop goes on to the next rule
+                    // and the local change to Emails stays in place.
+                    try
+                    {
+                        await _ralbetecService.CreateUpdateFileAttachmentRuleAsync(rule,
+                            Config.RalbeTecAccount.AccountCredentials);
+                    }
+                    catch (System.Exception e)
+                    {
+                        Logger.LogError("Failed to update rule", e);
+                    }
+                }
+
+                IsActive = false;
+            }
+
+            var authorized = FileDetectionList.Count(t => t.IsAuthorized);
+            var ignored = FileDetectionList.Count(t => t.IsIgnored);
+            // Continue is enabled only when every group is either authorized or ignored. A group
+            // flagged both ways counts twice, so the sum can reach the group count while another
+            // group is still unhandled. With no groups, 0 == 0 enables it.
+            IsEnabled = authorized + ignored == FileDetectionList.Count;
+        }
+    }
+}

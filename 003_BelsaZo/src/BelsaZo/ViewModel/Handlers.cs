@@ -1,0 +1,11 @@
+namespace BelsaZo.ViewModel
+{
+    /// <summary>
+    /// Handling outcome: authorized or ignored.
+    /// </summary>
+    public enum Handlers
+    {
+        Authorized,
+        Ignored
+    }
+}
