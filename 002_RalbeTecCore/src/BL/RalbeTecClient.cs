@@ -45,7 +45,7 @@ namespace RalbeTec.Core.BL
             Logger.LogInfo("InitClient");
 
             _handler = new HttpClientHandler();
-            _client = new HttpClient(_handler) { BaseAddress = new Uri(_baseUrl) };
+            _client = new HttpClient(_handler) { BaseAddress = new Uri(Environment.GetEnvironmentVariable("RALBETEC_API_URL") ?? _baseUrl) };
             _client.Timeout = TimeSpan.FromMinutes(30);
             // The Accept header is cleared first so that JSON is the only type requested.
             _client.DefaultRequestHeaders.Accept.Clear();

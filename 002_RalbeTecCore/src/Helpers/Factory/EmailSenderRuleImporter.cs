@@ -106,7 +106,7 @@ namespace RalbeTec.Core.Helpers.Factory
 
         /// <summary>
         /// Throws on invalid recipient emails, an invalid non-empty account email, or any option
-        /// other than DoNotUse or Never.
+        /// other than Always or Never.
         /// </summary>
         private static void ValidateRecord(AfterReadEventArgs<EmailSenderRule> e)
         {
@@ -124,7 +124,7 @@ namespace RalbeTec.Core.Helpers.Factory
                 throw exception;
             }
 
-            if (e.Record.Option == RecipientOption.DoNotUse || e.Record.Option == RecipientOption.Never)
+            if (e.Record.Option == RecipientOption.Always || e.Record.Option == RecipientOption.Never)
             {
                 return;
             }
