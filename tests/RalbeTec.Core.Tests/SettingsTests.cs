@@ -7,6 +7,7 @@ using Xunit;
 
 namespace RalbeTec.Core.Tests
 {
+    [Collection("Settings file")]
     public class SettingsTests
     {
         [Fact]

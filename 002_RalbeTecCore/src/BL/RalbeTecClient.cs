@@ -274,7 +274,7 @@ namespace RalbeTec.Core.BL
                     // credentials message is used instead.
                     try
                     {
-                        if (msg["email"] != null)
+                        if (msg.Type == JTokenType.Object && msg["email"] != null)
                             err = (string)msg["email"];
                         else
                             err = (string)msg;
