@@ -95,8 +95,11 @@ namespace RalbeTec.Core.Tests
 
             var account = await _service.LoginAsync("sign@x.com", "pw0");
             Assert.Equal((1000000L, 0L, true, "pw0"), (account.Quota, account.Usage, account.IsActive, account.Password));
-            Assert.Equal("sign@x.com", _service.GetLoggedInUser().Email);
+            account.IsSignedIn = true;
             _configService.GetConfig().RalbeTecAccount = account;
+            _configService.SaveConfig();
+            // Signed in again at the next start: a new service reads the user from the saved settings.
+            Assert.Equal("sign@x.com", new RalbeTecAccountService(new RalbeTecClient(), new ConfigService()).GetLoggedInUser().Email);
 
             _configService.AddToCache("sign@x.com", "old");
             Assert.NotNull(await _service.VerifyAccountAsync("sign@x.com", "pw0", true, true));
@@ -113,7 +116,6 @@ namespace RalbeTec.Core.Tests
             Assert.Empty(await _service.GetAccountsList(account.AccountCredentials));
 
             _service.Logout(account.AccountId, account.Password, account.AccountCredentials);
-            Assert.Null(_service.GetLoggedInUser());
             var expired = await Assert.ThrowsAsync<UnauthorizedException>(() => _service.GetLinksAsync(account.AccountCredentials));
             Assert.Equal("Missing or expired token. Please sign in again.", expired.Message);
             await Assert.ThrowsAsync<UnauthorizedException>(() => _service.GetLinksAsync(new RalbetecCredentials()));

@@ -24,7 +24,6 @@ namespace RalbeTec.Core.Services {
         private const string LoginUrl = "api/login";
         private readonly RalbeTecClient _client;
         private readonly IConfigService _configService;
-        private User _user;
 
         private class UploadSlot {
             public UploadedFileInfo Link { get; set; }
@@ -51,7 +50,6 @@ namespace RalbeTec.Core.Services {
             var info = await _client.Login(LoginUrl, email, password, isAccountVerification);
             if (info == null)
                 throw new Exception("Login failed: " + email);
-            _user = info.User;
             _client.IsActive = true;
             return ToAccount(info, password);
         }
@@ -112,14 +110,17 @@ namespace RalbeTec.Core.Services {
 
         public void Logout(int accountId, string password, RalbetecCredentials creds) {
             Logger.LogInfo("Logout: " + accountId);
-            _user = null;
             _client.IsActive = false;
             // Run off the caller's context, so a UI thread waiting here does not block the awaits inside.
             Task.Run(() => _client.PostAsync<bool>("api/logout", new { accountId }, creds?.OAuthToken, creds?.OAuthSecret)).GetAwaiter().GetResult();
         }
 
+        /// <summary>
+        /// The user of the signed-in account kept in the settings, so it is known again after a restart.
+        /// </summary>
         public User GetLoggedInUser() {
-            return _user;
+            var account = _configService.GetConfig().RalbeTecAccount;
+            return account != null && account.IsSignedIn ? account.User : null;
         }
 
         public async Task<RalbeTecAccount> AddAccountAsync(string email, string password) {
@@ -267,6 +268,7 @@ namespace RalbeTec.Core.Services {
                 AccountCredentials = new RalbetecCredentials() { OAuthToken = info.OAuthToken, OAuthSecret = info.OAuthSecret },
                 Quota = info.Quota,
                 Usage = info.Usage,
+                User = info.User,
                 IsActive = true
             };
         }

@@ -13,6 +13,7 @@ namespace RalbeTec.Core.Model.Settings
 
         public RalbetecCredentials AccountCredentials { get; set; }
         public int AccountId { get; set; }
+        public User User { get; set; }
         public bool IsSignedIn { get; set; }
         public bool IsActive { get; set; }
         public bool IsDisabled { get; set; }
