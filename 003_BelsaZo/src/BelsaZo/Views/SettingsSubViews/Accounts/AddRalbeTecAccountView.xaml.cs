@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace BelsaZo.Views.SettingsSubViews.Accounts
+{
+    public partial class AddRalbeTecAccountView : Window
+    {
+        public AddRalbeTecAccountView()
+        {
+            InitializeComponent();
+        }
+    }
+}
