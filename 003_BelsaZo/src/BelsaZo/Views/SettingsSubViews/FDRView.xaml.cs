@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace BelsaZo.Views.SettingsSubViews
+{
+    public partial class FDRView : Window
+    {
+        public FDRView()
+        {
+            InitializeComponent();
+        }
+    }
+}
