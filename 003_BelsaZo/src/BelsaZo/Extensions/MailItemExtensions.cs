@@ -1,5 +1,8 @@
+using BelsaZo.Enums;
+using BelsaZo.Helpers;
 using BelsaZo.Models;
 using RalbeTec.Core.DTO;
+using RalbeTec.Core.Model;
 using RalbeTec.Core.Helpers;
 using System;
 using System.Collections.Generic;
@@ -20,6 +23,11 @@ namespace BelsaZo.Extensions
         /// maps to the same hidden property.
         /// </summary>
         public const string PROPERTY_URL = "http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/";
+
+        /// <summary>
+        /// The last line of a link block whose option has a footer.
+        /// </summary>
+        public const string FOOTER_TEXT = "These files are shared as download links instead of attachments.";
 
         /// <summary>
         /// Failures are logged and swallowed, so a caller cannot tell whether the value was stored.
@@ -147,6 +155,77 @@ namespace BelsaZo.Extensions
 
             return recipients;
         }
+        /// <summary>
+        /// Writes the whole link block again: the block written before, between the two markers,
+        /// is deleted and the block is written at its start, or at the position when there is no
+        /// block yet, starting a new paragraph. The option says which of header, links and footer
+        /// the block has. With no links left the block is only deleted and the markers cleared.
+        /// </summary>
+        public static void AddLinks(this Outlook.MailItem mailItem, List<UploadedFileInfo> links, ref object endOfLinkRange, ref object startOfLinkRange, LinkInsertPosition position, LinkOption option)
+        {
+            try
+            {
+                var document = (Word.Document)mailItem.GetInspector.WordEditor;
+                object missing = System.Reflection.Missing.Value;
+                object collapseStart = Word.WdCollapseDirection.wdCollapseStart;
+                object collapseEnd = Word.WdCollapseDirection.wdCollapseEnd;
+                Word.Range range;
+                if (startOfLinkRange != null)
+                {
+                    range = document.Range(ref startOfLinkRange, ref endOfLinkRange);
+                    if (range.End > range.Start)
+                    {
+                        range.Delete(ref missing, ref missing);
+                    }
+                }
+                else if (position == LinkInsertPosition.Cursor)
+                {
+                    range = document.Application.Selection.Range;
+                }
+                else
+                {
+                    object at = position == LinkInsertPosition.Top ? 0 : document.Content.End - 1;
+                    range = document.Range(ref at, ref at);
+                }
+                startOfLinkRange = endOfLinkRange = null;
+                if (links.Count == 0)
+                {
+                    return;
+                }
+
+                range.Collapse(ref collapseStart);
+                object before = range.Start - 1;
+                object start = range.Start;
+                if (range.Start > 0 && document.Range(ref before, ref start).Text != "\r")
+                {
+                    range.InsertParagraphAfter();
+                    range.Collapse(ref collapseEnd);
+                }
+                int length = document.Content.End;
+                startOfLinkRange = range.Start;
+                if (option.IsHeader)
+                {
+                    range.InsertBefore(Constant.UPLOAD_TEXT + "\r");
+                    range.Collapse(ref collapseEnd);
+                }
+                if (option.IsLinks)
+                {
+                    InsertLinks(document, ref range, links, links[0].Expiry.HasValue, links[0].Recipient != null, !string.IsNullOrEmpty(links[0].ZipPassword));
+                }
+                object end = (int)startOfLinkRange + document.Content.End - length;
+                if (option.IsFooter)
+                {
+                    document.Range(ref end, ref end).InsertBefore(FOOTER_TEXT + "\r");
+                    end = (int)end + FOOTER_TEXT.Length + 1;
+                }
+                endOfLinkRange = end;
+            }
+            catch (System.Exception ex)
+            {
+                Logger.LogError("ERROR: AddLinks", ex);
+            }
+        }
+
         /// <summary>
         /// Writes a bulleted "Link n:" paragraph per upload, then optional expiry, email/password
         /// and zip password lines, and a closing rule. Expiry, recipient and zip password are taken

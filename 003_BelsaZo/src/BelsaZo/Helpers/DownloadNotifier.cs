@@ -73,6 +73,10 @@ namespace BelsaZo.Helpers
             if (isConfigChanged)
             {
                 configService.SaveConfig();
+                if (config.NotifyOnDownload)
+                {
+                    await NotificationHelper.CheckForNotification();
+                }
             }
         }
         public void Start()

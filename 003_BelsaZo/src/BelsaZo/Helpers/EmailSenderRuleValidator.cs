@@ -32,7 +32,7 @@ namespace BelsaZo.Helpers
                     List<string> invalids = new List<string>();
                     var recipientsList = GetRecipientsList(recipients, emailSenderRule);
 
-                    if (emailSenderRule.Option == RecipientOption.Deny)
+                    if (emailSenderRule.Option == RecipientOption.Always)
                     {
                         foreach (string email in recipientsList)
                         {

@@ -33,7 +33,7 @@ namespace BelsaZo.Helpers
                 // Each rule is handled by its SuffixOp. With AND, a file in the rule's folder is
                 // needed before the name test runs. With OR, either a folder match or a name match
                 // is enough. Any other value tests names only.
-                if (fileDetectionRule.SuffixOp == RuleOperator.AND)
+                if (fileDetectionRule.SuffixOp == RuleOperator.And)
                 {
                     var rFiles = new List<string>();
 
@@ -60,7 +60,7 @@ namespace BelsaZo.Helpers
                         }
                     }
                 }
-                else if (fileDetectionRule.SuffixOp == RuleOperator.OR)
+                else if (fileDetectionRule.SuffixOp == RuleOperator.Or)
                 {
                     // Files under the rule's folder are counted as matches for the OR case.
                     var rFiles = files.Where(t => Path.GetDirectoryName(t).Trim().IsSubPathOf(fileDetectionRule.Directory)).ToList();
@@ -120,7 +120,7 @@ namespace BelsaZo.Helpers
         /// </summary>
         private bool ValidatePrefixOperator(List<string> files, FileDetectionInfo fileDetectionRule, List<string> rFiles, bool isPrefSuf)
         {
-            if (fileDetectionRule.PrefixOp == RuleOperator.AND)
+            if (fileDetectionRule.PrefixOp == RuleOperator.And)
             {
                 // Names are compared without their extension, after trimming, with invariant
                 // case-insensitive matching. For example, "Report_Q1_final.pdf" matches prefix
@@ -130,7 +130,7 @@ namespace BelsaZo.Helpers
                 var DifferencedFiles = AndOperatorFiles.Except(rFiles);
                 rFiles.AddRange(DifferencedFiles);
             }
-            else if (fileDetectionRule.PrefixOp == RuleOperator.OR)
+            else if (fileDetectionRule.PrefixOp == RuleOperator.Or)
             {
                 // A file matches if either the prefix or the suffix matches. An empty prefix or
                 // suffix matches every name.
@@ -165,13 +165,13 @@ namespace BelsaZo.Helpers
         private void ValidatePrefixOperator(List<string> files, FileDetectionInfo fileDetectionRule,
             ref List<string> rFiles, ref bool isPrefSuf)
         {
-            if (fileDetectionRule.PrefixOp == RuleOperator.AND)
+            if (fileDetectionRule.PrefixOp == RuleOperator.And)
             {
                 // Prefix and suffix must both match the trimmed file name without its extension.
                 rFiles = files.Where(t =>Path.GetFileNameWithoutExtension(t).Trim().StartsWith(fileDetectionRule.Prefix, System.StringComparison.InvariantCultureIgnoreCase) && Path.GetFileNameWithoutExtension(t).Trim().EndsWith(fileDetectionRule.Suffix, System.StringComparison.InvariantCultureIgnoreCase)).ToList();
                 isPrefSuf = rFiles?.Count > 0;
             }
-            else if (fileDetectionRule.PrefixOp == RuleOperator.OR)
+            else if (fileDetectionRule.PrefixOp == RuleOperator.Or)
             {
                 rFiles = files.Where(t => Path.GetFileNameWithoutExtension(t).Trim().StartsWith(fileDetectionRule.Prefix, System.StringComparison.InvariantCultureIgnoreCase) || Path.GetFileNameWithoutExtension(t).Trim().EndsWith(fileDetectionRule.Suffix, System.StringComparison.InvariantCultureIgnoreCase)).ToList();
                 isPrefSuf = rFiles?.Count > 0;
@@ -230,7 +230,7 @@ namespace BelsaZo.Helpers
                     // PrefixOp AND requires both parts to match. Any other operator accepts either
                     // part.
                     List<string> prefixAndSuffix = null;
-                    if (fdrInfo.PrefixOp == RuleOperator.AND)
+                    if (fdrInfo.PrefixOp == RuleOperator.And)
                     {
                         prefixAndSuffix = attachmentList.Where(t => Path.GetFileNameWithoutExtension(t).Trim().StartsWith(fdrInfo.Prefix, System.StringComparison.InvariantCultureIgnoreCase) && Path.GetFileNameWithoutExtension(t).Trim().EndsWith(fdrInfo.Suffix, System.StringComparison.InvariantCultureIgnoreCase)).ToList();
                     }

@@ -35,6 +35,30 @@ namespace BelsaZo.Helpers
         List<UploadMetadata> _attachments;
         LinkInsertPosition _linkPosition;
 
+        /// <summary>
+        /// Wraps one compose window for its whole life. The context id is stored on the mail item,
+        /// so the send handler finds the wrapper, and scopes every message to this window.
+        /// </summary>
+        public InspectorWrapper(Inspector inspector)
+        {
+            _inspector = inspector;
+            _mailItem = inspector.CurrentItem as MailItem;
+            _contextId = Guid.NewGuid().ToString();
+            _mailItem.AddUserDefinedProperty(Constant.CONTEXT_ID, _contextId);
+            RegisterMessages(_contextId);
+            ((ItemEvents_10_Event)_mailItem).Close += MailItem_Close;
+            ((InspectorEvents_10_Event)_inspector).Close += Inspector_Close;
+        }
+
+        internal string ContextId => _contextId;
+
+        private void Inspector_Close()
+        {
+            UnregisterMessages();
+            ((ItemEvents_10_Event)_mailItem).Close -= MailItem_Close;
+            ((InspectorEvents_10_Event)_inspector).Close -= Inspector_Close;
+            Globals.ThisAddIn.RemoveWrapper(_contextId);
+        }
 
         private void MailItem_Close(ref bool Cancel)
         {
@@ -182,7 +206,11 @@ namespace BelsaZo.Helpers
                     _mailItem.Recipients.Add(item);
                 }
             }
-            _linkPosition = obj.LinkPosition;
+            // Once links are in the body, their block keeps its position.
+            if (!(_links?.Count > 0))
+            {
+                _linkPosition = obj.LinkPosition;
+            }
             // Links are written into the body only when the list changed. A Remove of unknown
             // links leaves the body untouched.
             if (UpdateLinksList(obj))
@@ -475,7 +503,6 @@ namespace BelsaZo.Helpers
             // The server links are refreshed before the FTP links are merged and the config is
             // saved.
             await UpdateLinks(config);
-            MessengerHelper.BroadcastMessage(new UpdateSendlixMessage());
             Logger.LogInfo($"Saving links to config file");
             foreach (var lnk in _links)
             {
@@ -489,6 +516,7 @@ namespace BelsaZo.Helpers
             // Saving runs even when the RalbeTec refresh failed, so the cleared list is persisted
             // in that case.
             configService.SaveConfig();
+            MessengerHelper.BroadcastMessage(new UpdateSendlixMessage());
         }
 
         private async Task UpdateLinks(Config config)

@@ -104,7 +104,7 @@ namespace BelsaZo.Models
                 var shareInfo = new ShareInfo()
                 {
                     Text = this.Name,
-                    Address = this.Host == HostType.Ftp ? $"ftp://{this.Account.Server}{this.Path}" : null
+                    Address = this.Host == HostType.FTP ? $"ftp://{this.Account.Server}{this.Path}" : null
                 };
                 return shareInfo;
             }

@@ -119,7 +119,7 @@ namespace BelsaZo.ViewModel
 
                 if (handler == Handlers.Ignored)
                 {
-                    if (rule.Option == RecipientOption.To)
+                    if (rule.Option == RecipientOption.Always)
                     {
                         foreach (var id in selected.Recipients.Split(new string[] { ",", ";", "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList())
                         {
@@ -129,7 +129,7 @@ namespace BelsaZo.ViewModel
                 }
                 else
                 {
-                    if (rule.Option == RecipientOption.Except)
+                    if (rule.Option == RecipientOption.Never)
                     {
                         foreach (var id in selected.Recipients.Split(new string[] { ",", ";", "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList())
                         {

@@ -101,7 +101,7 @@ namespace ValmeMex.ViewModel
             Title = "Select Account";
             _accountType = obj.AccountType;
             _cloudType = obj.Cloud;
-            if (obj.Cloud == CloudType.Ftp)
+            if (obj.Cloud == CloudType.FTP)
             {
                 // Recipients are filtered to those whose ReferencedHostName matches the current
                 // host's name. _name is only set on this path, and ClearDefaults and

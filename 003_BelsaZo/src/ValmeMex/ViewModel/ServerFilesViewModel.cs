@@ -12,7 +12,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using RalbeTec.Core.DTO;
-using RalbeTec.Core.Filters;
 using RalbeTec.Core.Helpers;
 using RalbeTec.Core.Model.Settings;
 using RalbeTec.Core.Services.Interface;
@@ -238,7 +237,7 @@ namespace ValmeMex.ViewModel
             _cloudType = obj.Cloud;
             _account = obj.Account;
             // Any cloud type other than Ftp is handled as a Ralbetec account in the branch below.
-            if (obj.Cloud == CloudType.Ftp)
+            if (obj.Cloud == CloudType.FTP)
             {
                 this.Host = ((Ftp)_account).Server;
                 //get ftp files
@@ -389,7 +388,7 @@ namespace ValmeMex.ViewModel
             {
                 try
                 {
-                    if (_cloudType == CloudType.Ftp)
+                    if (_cloudType == CloudType.FTP)
                     {
                         // FTP deletes one file at a time. A failure on one file is logged and the
                         // loop goes on, but the count does not move for that file.
@@ -434,10 +433,10 @@ namespace ValmeMex.ViewModel
                             foreach(var item in selectedFiles)
                             {
                                 var filePath =
-                                    Config.FtpLinks.FirstOrDefault(t => t.Hash == ((CloudFile)item).Hash);
+                                    Config.RalbetecLinks.FirstOrDefault(t => t.Hash == ((CloudFile)item).Hash);
                                 if (filePath != null)
                                 {
-                                    Config.FtpLinks.Remove(filePath);
+                                    Config.RalbetecLinks.Remove(filePath);
                                     isConfigChanged = true;
 
                                 }
@@ -480,7 +479,7 @@ namespace ValmeMex.ViewModel
             {
                 // The cast to CloudFile holds because GetSelectedFiles builds every item with
                 // ToCloudFile.
-                files.Add(new UploadedFileInfo() { Name = selectedFile.Name, Host = _cloudType == CloudType.Ftp ? HostType.Ftp : HostType.Ralbetec, Id = selectedFile.Id, Account = _account, Path = selectedFile.Path, Hash = ((CloudFile)selectedFile).Hash });
+                files.Add(new UploadedFileInfo() { Name = selectedFile.Name, Host = _cloudType == CloudType.FTP ? HostType.FTP : HostType.RalbeTec, Id = selectedFile.Id, Account = _account, Path = selectedFile.Path, Hash = ((CloudFile)selectedFile).Hash });
             }
             MessengerHelper.BroadcastMessage(new ShareLinkMessage() { Links = files, Action = ShareLinkAction.Remove }, _contextId);
         }
@@ -614,7 +613,7 @@ namespace ValmeMex.ViewModel
                 // For FTP the link path is the server path; otherwise it is the share path.
                 foreach (var file in files)
                 {
-                    links.Add(new UploadedFileInfo() { Name = file.Name, Host = _cloudType == CloudType.Ftp ? HostType.Ftp : HostType.Ralbetec, Account = _account as Ftp, Path = _cloudType == CloudType.Ftp ? file.Path : ((CloudFile)file).SharePath, Recipient = _selectedRecipient, Id = file.Id, Expiry = expiry, Hash = ((CloudFile)file).Hash });
+                    links.Add(new UploadedFileInfo() { Name = file.Name, Host = _cloudType == CloudType.FTP ? HostType.FTP : HostType.RalbeTec, Account = _account as Ftp, Path = _cloudType == CloudType.FTP ? file.Path : ((CloudFile)file).SharePath, Recipient = _selectedRecipient, Id = file.Id, Expiry = expiry, Hash = ((CloudFile)file).Hash });
                 }
             }
             if (links.Count>0)
@@ -651,7 +650,7 @@ namespace ValmeMex.ViewModel
             var selectedFiles = GetSelectedFiles(Folders);
             try
             {
-                if (_cloudType == CloudType.Ftp)
+                if (_cloudType == CloudType.FTP)
                 {
                     await _ftpClientService.DownloadFilesAsync(downloadPath, selectedFiles, _cancellationToken.Token);
                 }
@@ -695,7 +694,7 @@ namespace ValmeMex.ViewModel
             this.ShowLocationButton = false;
             this.ShowStatus = false;
             this.Message = "Renaming file: " + oldText + " to: " + fileModel.Name;
-            if (_cloudType == CloudType.Ftp)
+            if (_cloudType == CloudType.FTP)
             {
                 try
                 {
@@ -731,7 +730,7 @@ namespace ValmeMex.ViewModel
                     fileModel.SharePath = ((CloudFile)result).SharePath;
                     // The hash is used to find the stored link, and it does not change when the
                     // file is renamed.
-                    var filePath = Config.FtpLinks.FirstOrDefault(t => t.Hash == fileModel.Hash);
+                    var filePath = Config.RalbetecLinks.FirstOrDefault(t => t.Hash == fileModel.Hash);
                     if (filePath != null)
                     {
                         filePath.Path = fileModel.Path;

@@ -1,4 +1,4 @@
-using BelsaZo.Globals;
+using static BelsaZo.Globals;
 using BelsaZo.Helpers;
 using BelsaZo.UIMessages;
 using GalaSoft.MvvmLight;

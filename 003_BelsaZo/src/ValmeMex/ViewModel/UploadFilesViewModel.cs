@@ -466,7 +466,7 @@ namespace ValmeMex.ViewModel
                 // matches the saved default, so the checkbox mirrors the stored configuration.
                 if (value)
                 {
-                    if (Config.DefaultHost == HostType.Ftp)
+                    if (Config.DefaultHost == HostType.FTP)
                         IsSetDefaultHost = true;
                 }
                 else
@@ -512,7 +512,7 @@ namespace ValmeMex.ViewModel
                 if (value)
                 {
                     if (IsFTP)
-                        Config.DefaultHost = HostType.Ftp;
+                        Config.DefaultHost = HostType.FTP;
                     else
                         Config.DefaultHost = HostType.RalbeTec;
 
@@ -785,7 +785,7 @@ namespace ValmeMex.ViewModel
             if (_invokedByRadiobutton == false)
             {
                 NeedUpdate = false;
-                if (Config.DefaultHost == HostType.Ftp)
+                if (Config.DefaultHost == HostType.FTP)
                 {
                     CloudType = CloudType.FTP;
                     IsFTP = true;

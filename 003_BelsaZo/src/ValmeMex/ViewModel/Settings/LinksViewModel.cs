@@ -145,6 +145,8 @@ namespace ValmeMex.ViewModel.Settings
             ShareCommand = new RelayCommand(ExecuteShareCommand, CanExecute);
             ApplyCommand = new RelayCommand(ExecuteApplyCommand, CanExecuteApply);
             Messenger.Default.Register<ExpiryDateMessage>(this, OnExpiryDateMessageReceived);
+            // Sent after a send or an upload, so the list shows the new links.
+            Messenger.Default.Register<UpdateSendlixMessage>(this, t => RefreshLinksCollection());
             // Assigning through the property rather than the field runs the filter once over the
             // still-empty collection and notifies the binding of the initial value.
             ExpiryStatusFilter = ExpiryStatus.All;
@@ -179,7 +181,7 @@ namespace ValmeMex.ViewModel.Settings
                             // keys used elsewhere in this class.
                             uploadedFileInfo = Config.FtpLinks.Where(t => t.Path == item.Path).FirstOrDefault();
                         }
-                        else if (item.Host == HostType.Ralbetec)
+                        else if (item.Host == HostType.RalbeTec)
                         {
                             uploadedFileInfo = Config.RalbetecLinks.Where(t => t.Id == item.Id).FirstOrDefault();
                         }
@@ -419,7 +421,7 @@ namespace ValmeMex.ViewModel.Settings
             int counter = 1;
             List<UploadedFileInfoModel> items = Links.Where(t => t.IsSelected).ToList();
             Logger.LogInfo("Changing links....");
-            var ralbetecItems = items.Where(t => t.Host == HostType.Ralbetec).ToList();
+            var ralbetecItems = items.Where(t => t.Host == HostType.RalbeTec).ToList();
             var ralbeTecLinks = await ChangeLinks(ralbetecItems);
             if (ralbeTecLinks.Count > 0)
             {
@@ -450,7 +452,7 @@ namespace ValmeMex.ViewModel.Settings
             // Ralbetec items are removed from the list here, so the progress counter below counts
             // FTP items only. For example, with two Ralbetec and three FTP items selected, it
             // shows 1/3 to 3/3.
-            items.RemoveAll(t => t.Host == HostType.Ralbetec);
+            items.RemoveAll(t => t.Host == HostType.RalbeTec);
 
             foreach (UploadedFileInfoModel item in items)
             {
@@ -505,7 +507,7 @@ namespace ValmeMex.ViewModel.Settings
                 var connect = false;
                 bool isConfigChanged = false;
                 var ftpItems = items.Where(t => t.Host == HostType.FTP).ToList();
-                var ralbetecItems = items.Where(t => t.Host == HostType.Ralbetec).ToList();
+                var ralbetecItems = items.Where(t => t.Host == HostType.RalbeTec).ToList();
                 // FTP items are processed in reverse order. A new connection is opened only when
                 // the account differs from the previous item's, so consecutive items on the same
                 // host reuse one connection.
@@ -782,7 +784,7 @@ namespace ValmeMex.ViewModel.Settings
             // Nothing happens, and no message is shown, when no config entry matches the link.
             if (uploadedFileInfo != null)
             {
-                if (uploadedFileInfo.Host == HostType.Ralbetec)
+                if (uploadedFileInfo.Host == HostType.RalbeTec)
                 {
                     IsActive = true;
                     if (clearExpiry)
@@ -912,7 +914,7 @@ namespace ValmeMex.ViewModel.Settings
                     Logger.LogError("Change link FAILED", ex);
                 }
             }
-            else if (info.Host == HostType.Ralbetec)
+            else if (info.Host == HostType.RalbeTec)
             {
                 try
                 {

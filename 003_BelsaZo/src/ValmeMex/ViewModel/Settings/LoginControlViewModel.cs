@@ -175,6 +175,9 @@ namespace ValmeMex.ViewModel.Settings
                         var fileAttachmentRulesList = await _ralbeTecAccountService.GetFileAttachmentRulesListAsync(account.AccountCredentials, CancellationToken.None);
 
                         Config.FileAttachmentRules.AddRange(fileAttachmentRulesList);
+                        // The email sender rules checked at send time come the same way.
+                        Config.EmailSenderRules.Clear();
+                        Config.EmailSenderRules.AddRange(await _ralbeTecAccountService.GetEmailSenderRulesAsync(account.AccountCredentials, CancellationToken.None));
                     }
                     catch (Exception ex)
                     {

@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 using System.Windows.Data;
 using System.Windows.Threading;
 using BelsaZo.Services.Interfaces;
-using BelsaZo.Globals;
+using static BelsaZo.Globals;
 using BelsaZo.Helpers;
 using BelsaZo.Filters;
 
@@ -260,14 +260,14 @@ namespace ValmeMex.ViewModel.Settings
                                 });
 
                                 // Saved links that point to this account are collected with ToList
-                                // first, because removing them from Config.FtpLinks while
+                                // first, because removing them from Config.RalbetecLinks while
                                 // enumerating that same list would throw.
-                                var links = Config.FtpLinks.Where(t => t.Account?.Equals(acc)  == true).ToList();
+                                var links = Config.RalbetecLinks.Where(t => t.Account?.Equals(acc)  == true).ToList();
                                 if (links != null)
                                 {
                                     foreach (var link in links)
                                     {
-                                        Config.FtpLinks.Remove(link);
+                                        Config.RalbetecLinks.Remove(link);
                                     }
                                 }
 
