@@ -160,9 +160,13 @@ namespace BelsaZo
             GetActiveWrapper()?.OpenFileUploadView(attachments);
         }
 
+        /// <summary>
+        /// The upload view calls this and the next from its worker thread; Outlook's objects are
+        /// used on Outlook's thread.
+        /// </summary>
         internal List<RecipientInfo> GetEmailRecipients(string token)
         {
-            return GetWrapper(token)?.GetItemRecipients() ?? new List<RecipientInfo>();
+            return Dispatcher.Invoke(() => GetWrapper(token)?.GetItemRecipients() ?? new List<RecipientInfo>());
         }
 
         /// <summary>
@@ -171,6 +175,11 @@ namespace BelsaZo
         /// recipients are then resolved and returned.
         /// </summary>
         internal List<RecipientInfo> GetAddressesFromGlobalAddressListForStore(bool showDialog, string token)
+        {
+            return Dispatcher.Invoke(() => GetAddressesForStore(showDialog, token));
+        }
+
+        private List<RecipientInfo> GetAddressesForStore(bool showDialog, string token)
         {
             var wrapper = GetWrapper(token);
             if (wrapper == null)
