@@ -14,7 +14,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using RalbeTec.Core.Helpers;
 using RalbeTec.Core.Model;
-using RalbeTec.Core.Model.Settings;
 using RalbeTec.Core.Services.Interface;
 using Office = Microsoft.Office.Core;
 using Outlook = Microsoft.Office.Interop.Outlook;
@@ -44,14 +43,11 @@ namespace BelsaZo
             ((Outlook.InspectorsEvents_Event)Application.Inspectors).NewInspector += Inspectors_NewInspector;
             ((Outlook.ApplicationEvents_11_Event)Application).ItemSend += Application_ItemSend;
 
-            // A session signed in before Outlook closed stays signed in. The service knows its user
-            // only after a sign-in in this session; until then the saved account stands for it,
-            // since a message without a user signs out.
+            // A session signed in before Outlook closed stays signed in.
             var account = SimpleIoc.Default.GetInstance<IConfigService>().GetConfig().RalbeTecAccount;
             if (account?.IsSignedIn == true)
             {
-                var user = SimpleIoc.Default.GetInstance<IRalbeTecAccountService>().GetLoggedInUser() ?? new User { Email = account.Email };
-                MessengerHelper.BroadcastMessage(new UserLoginMessage { User = user });
+                MessengerHelper.BroadcastMessage(new UserLoginMessage { User = SimpleIoc.Default.GetInstance<IRalbeTecAccountService>().GetLoggedInUser() });
             }
         }
 
