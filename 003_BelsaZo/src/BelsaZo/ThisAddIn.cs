@@ -28,6 +28,11 @@ namespace BelsaZo
         private readonly Dictionary<string, InspectorWrapper> _wrappers = new Dictionary<string, InspectorWrapper>();
 
         /// <summary>
+        /// Held so the event sink lives: a collected Inspectors object stops raising NewInspector.
+        /// </summary>
+        private Outlook.Inspectors _inspectors;
+
+        /// <summary>
         /// Outlook's UI thread, where every window of the add-in runs.
         /// </summary>
         public Dispatcher Dispatcher { get; private set; }
@@ -40,7 +45,8 @@ namespace BelsaZo
             DispatcherHelper.Initialize();
             Utils.DelteZippedFiles();
 
-            ((Outlook.InspectorsEvents_Event)Application.Inspectors).NewInspector += Inspectors_NewInspector;
+            _inspectors = Application.Inspectors;
+            ((Outlook.InspectorsEvents_Event)_inspectors).NewInspector += Inspectors_NewInspector;
             ((Outlook.ApplicationEvents_11_Event)Application).ItemSend += Application_ItemSend;
 
             // A session signed in before Outlook closed stays signed in.
@@ -139,13 +145,14 @@ namespace BelsaZo
             }
             var contextId = Guid.NewGuid().ToString();
             var view = new SettingsView(contextId, new List<string>(), showManagedLinks);
+            // The handler closes over view, so it is held strongly until the Unregister below.
             Messenger.Default.Register<WindowCloseMessage>(view, contextId, m =>
             {
                 if (m.InvokedBy == CloseCommand.InvokeByCancelCommand)
                 {
                     view.Close();
                 }
-            });
+            }, true);
             new WindowInteropHelper(view).Owner = new OfficeWin32Window(Application.ActiveWindow()).Handle;
             view.ShowDialog();
             Messenger.Default.Unregister(view);
