@@ -44,8 +44,8 @@ namespace BelsaZo.ViewModel.Settings
             if (!string.IsNullOrEmpty(folder))
             {
                 Rule.Directory = folder;
-                // Re-reads every field bound through Rule.
-                RaisePropertyChanged(() => Rule);
+                // Rule stays the same object, so its Directory box is told to read again.
+                Rule.RaisePropertyChanged(nameof(Rule.Directory));
             }
         }
 
