@@ -118,6 +118,8 @@ namespace ValmeMex.ViewModel
                 config.RalbetecLinks.Clear();
                 List<UploadedFileInfo> links = await ralbeTecAccountService.GetLinksAsync(config.RalbeTecAccount.AccountCredentials);
                 config.RalbetecLinks.AddRange(links);
+                // The links tab may have been filled before the fetch came back.
+                MessengerHelper.BroadcastMessage(new UpdateSendlixMessage());
                 if (config.NotifyOnDownload)
                 {
                     // Invoke with an async lambda returns the lambda's Task, which is awaited so
