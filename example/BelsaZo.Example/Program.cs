@@ -1,6 +1,6 @@
 // Plays Outlook's part for the add-in with the Office stand-ins (stubs/OfficeStandIns): the VSTO runtime loads
-// ThisAddIn, Outlook asks FlexRibbon for its ribbons, a compose window opens and its upload and settings buttons
-// are pressed. The add-in's windows show where WPF runs (Windows). The service is the one RALBETEC_API_URL names.
+// ThisAddIn, Outlook asks FlexRibbon for its ribbons, a compose window opens, its upload and settings buttons
+// are pressed and the mail is sent. The add-in's windows show where WPF runs (Windows). The service is the one RALBETEC_API_URL names.
 using System;
 using System.ComponentModel.Design;
 using System.Linq;
@@ -37,12 +37,12 @@ namespace BelsaZo.Example
             var inspector = app.Inspectors.Add(mail);
             // Upload is enabled only when signed in: the user signs in from the explorer's menu (Activate opens
             // the login window), as in Outlook.
-            if (!compose.GetEnabled("uploadFilesBtn", inspector))
+            if (!compose.GetEnabled("uploadFilesBtn"))
             {
                 Console.WriteLine("Pressing " + explorer.GetLabel("buttonTabMailRegistration"));
-                explorer.Press("buttonTabMailRegistration", app.ActiveExplorer());
+                explorer.Press("buttonTabMailRegistration");
             }
-            if (compose.Press("uploadFilesBtn", inspector))
+            if (compose.Press("uploadFilesBtn"))
             {
                 // The upload window is modeless: Outlook's message loop runs while it is open.
                 RunWhileWindowsOpen();
@@ -51,10 +51,16 @@ namespace BelsaZo.Example
             {
                 Console.WriteLine("Not signed in: Upload Files is disabled.");
             }
-            compose.Press("settingsBtn", inspector);
+            compose.Press("settingsBtn");
             Console.WriteLine("Mail body:\n" + mail.Body);
 
-            inspector.Close(Outlook.OlInspectorClose.olDiscard);
+            // Sending raises ItemSend: the add-in checks the send rules and may hold the mail.
+            mail.Send();
+            Console.WriteLine(mail.Sent ? "The mail went out from " + mail.SenderEmailAddress + "." : "A send rule held the mail.");
+            if (!mail.Sent)
+            {
+                inspector.Close(Outlook.OlInspectorClose.olDiscard);
+            }
             addIn.Unload();
             return 0;
         }

@@ -1,5 +1,5 @@
-// Stand-in for the Outlook object model (Microsoft.Office.Interop.Outlook): the types and members the add-in
-// calls, in the primary interop assembly's shape (coclass interfaces joining a method and an event interface).
+// Stand-in for the Outlook object model (Microsoft.Office.Interop.Outlook): only the types and members the add-in
+// or the example calls, in the primary interop assembly's shape (coclass interfaces joining a method and an event interface).
 // The classes that do the work behind them are in OutlookClasses.cs.
 using System.Collections;
 
@@ -33,7 +33,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface _Inspectors : IEnumerable
     {
-        int Count { get; }
         Inspector Add(object Item);
     }
 
@@ -78,7 +77,6 @@ namespace Microsoft.Office.Interop.Outlook
         UserProperties UserProperties { get; }
         Inspector GetInspector { get; }
         void Send();
-        void Close(OlInspectorClose SaveMode);
     }
 
     public interface ItemEvents_10_Event
@@ -101,9 +99,7 @@ namespace Microsoft.Office.Interop.Outlook
         string Name { get; }
         string Address { get; }
         int Type { get; set; }
-        bool Resolved { get; }
         AddressEntry AddressEntry { get; }
-        bool Resolve();
     }
 
     public interface AddressEntry
@@ -143,7 +139,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface UserProperty
     {
-        string Name { get; }
         object Value { get; set; }
     }
 
@@ -152,22 +147,14 @@ namespace Microsoft.Office.Interop.Outlook
         string SmtpAddress { get; }
     }
 
-    public interface Accounts : IEnumerable
-    {
-        int Count { get; }
-        Account this[object Index] { get; }
-    }
-
     public interface NameSpace
     {
-        Accounts Accounts { get; }
         SelectNamesDialog GetSelectNamesDialog();
     }
 
     public interface SelectNamesDialog
     {
-        string Caption { get; set; }
-        Recipients Recipients { get; set; }
+        Recipients Recipients { get; }
         bool Display();
     }
 }

@@ -56,8 +56,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         public event InspectorsEvents_NewInspectorEventHandler NewInspector;
 
-        public int Count => Open.Count;
-
         public IEnumerator GetEnumerator() => Open.ToList().GetEnumerator();
 
         public Inspector Add(object Item)
@@ -126,8 +124,7 @@ namespace Microsoft.Office.Interop.Outlook
         public MailItemClass(ApplicationClass application)
         {
             _application = application;
-            var accounts = application.Session.Accounts;
-            SendUsingAccount = accounts.Count > 0 ? accounts[1] : null;
+            SendUsingAccount = ((NameSpaceClass)application.Session).Accounts.FirstOrDefault();
         }
 
         public Attachments Attachments => _attachments;
@@ -184,7 +181,7 @@ namespace Microsoft.Office.Interop.Outlook
             Inspector?.Closed();
         }
 
-        public void Close(OlInspectorClose SaveMode)
+        internal void Close(OlInspectorClose SaveMode)
         {
             bool cancel = false;
             _close?.Invoke(ref cancel);
@@ -197,7 +194,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     class RecipientsClass : Recipients
     {
-        readonly List<Recipient> _items = new List<Recipient>();
+        readonly List<RecipientClass> _items = new List<RecipientClass>();
 
         public int Count => _items.Count;
 
@@ -229,21 +226,19 @@ namespace Microsoft.Office.Interop.Outlook
 
         public int Type { get; set; } = (int)OlMailRecipientType.olTo;
 
-        public bool Resolved { get; private set; }
-
         public AddressEntry AddressEntry => this;
 
-        public bool Resolve()
+        internal bool Resolve()
         {
             try
             {
                 Address = new MailAddress(Name).Address;
-                Resolved = true;
+                return true;
             }
             catch (FormatException)
             {
+                return false;
             }
-            return Resolved;
         }
 
         public ExchangeUser GetExchangeUser() => null;
@@ -327,41 +322,22 @@ namespace Microsoft.Office.Interop.Outlook
         public string SmtpAddress { get; set; }
     }
 
-    class AccountsClass : Accounts
-    {
-        readonly List<Account> _items;
-
-        public AccountsClass(IEnumerable<string> smtpAddresses)
-        {
-            _items = smtpAddresses.Select(a => (Account)new AccountClass { SmtpAddress = a }).ToList();
-        }
-
-        public int Count => _items.Count;
-
-        public Account this[object Index] => Index is int
-            ? _items[(int)Index - 1]
-            : _items.First(a => string.Equals(a.SmtpAddress, (string)Index, StringComparison.OrdinalIgnoreCase));
-
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
-    }
-
     class NameSpaceClass : NameSpace
     {
+        // The sending accounts, the first being the default one.
+        internal readonly List<Account> Accounts;
+
         public NameSpaceClass(IEnumerable<string> smtpAddresses)
         {
-            Accounts = new AccountsClass(smtpAddresses);
+            Accounts = smtpAddresses.Select(a => (Account)new AccountClass { SmtpAddress = a }).ToList();
         }
-
-        public Accounts Accounts { get; }
 
         public SelectNamesDialog GetSelectNamesDialog() => new SelectNamesDialogClass();
     }
 
     class SelectNamesDialogClass : SelectNamesDialog
     {
-        public string Caption { get; set; } = "Select Names";
-
-        public Recipients Recipients { get; set; } = new RecipientsClass();
+        public Recipients Recipients { get; } = new RecipientsClass();
 
         // The stand-in has no address book window, so the dialog is never confirmed.
         public bool Display() => false;

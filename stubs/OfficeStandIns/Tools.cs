@@ -1,7 +1,8 @@
 // Stand-in for the VSTO runtime types (Microsoft.Office.Tools, .Tools.Outlook, .Tools.Ribbon) that an Outlook
 // add-in's ThisAddIn and its generated Globals use. A host program plays the VSTO runtime with the public
 // Load, RequestRibbonExtensibility and Unload methods of AddInBase; the host items (the Outlook Application)
-// come from the IServiceProvider given to the add-in's constructor.
+// come from the IServiceProvider given to the add-in's constructor. As in VSTO, the stand-in starts nothing
+// itself: the add-in's generated FinishInitialization hooks its handlers and calls OnStartup, which raises Startup.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,7 +31,8 @@ namespace Microsoft.Office.Tools
 
         public event EventHandler Shutdown;
 
-        // What the runtime does when Outlook loads the add-in: Initialize, then FinishInitialization, which starts it.
+        // What the runtime does when Outlook loads the add-in: Initialize, then FinishInitialization, which the
+        // add-in's own plumbing overrides to start itself.
         public void Load()
         {
             Initialize();
@@ -47,7 +49,9 @@ namespace Microsoft.Office.Tools
         {
         }
 
-        protected virtual void FinishInitialization() => OnStartup();
+        protected virtual void FinishInitialization()
+        {
+        }
 
         protected virtual void OnStartup() => Startup?.Invoke(this, EventArgs.Empty);
 

@@ -2,7 +2,6 @@
 // document of paragraphs (each ends with '\r', the last one always stays), ranges that follow the edits made
 // before or inside them as Word's do, hyperlinks kept as address and text, and bold, italic, indent and bullets.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -11,7 +10,6 @@ using System.Text;
 namespace Microsoft.Office.Interop.Word
 {
     public enum WdCollapseDirection { wdCollapseEnd = 0, wdCollapseStart = 1 }
-    public enum WdListType { wdListNoNumbering = 0, wdListBullet = 2 }
 
     public interface Application
     {
@@ -21,8 +19,6 @@ namespace Microsoft.Office.Interop.Word
     public interface Selection
     {
         Range Range { get; }
-        int Start { get; set; }
-        int End { get; set; }
     }
 
     public interface Document
@@ -34,17 +30,16 @@ namespace Microsoft.Office.Interop.Word
 
     public interface Range
     {
-        int Start { get; set; }
-        int End { get; set; }
+        int Start { get; }
+        int End { get; }
         string Text { get; set; }
-        int Bold { get; set; }
+        int Bold { set; }
         Font Font { get; }
         ParagraphFormat ParagraphFormat { get; }
         ListFormat ListFormat { get; }
         Paragraphs Paragraphs { get; }
         Hyperlinks Hyperlinks { get; }
         void InsertBefore(string Text);
-        void InsertAfter(string Text);
         void InsertParagraphAfter();
         int Delete(ref object Unit, ref object Count);
         void Collapse(ref object Direction);
@@ -60,38 +55,32 @@ namespace Microsoft.Office.Interop.Word
         Range Range { get; }
     }
 
-    public interface Hyperlinks : IEnumerable
+    public interface Hyperlinks
     {
-        int Count { get; }
         Hyperlink Add(object Anchor, ref object Address, ref object SubAddress, ref object ScreenTip, ref object TextToDisplay, ref object Target);
     }
 
     public interface Hyperlink
     {
-        string Address { get; }
-        string TextToDisplay { get; }
-        Range Range { get; }
     }
 
     public interface ListFormat
     {
-        WdListType ListType { get; }
         void ApplyBulletDefault(ref object DefaultListBehavior);
     }
 
     public interface Font
     {
-        int Italic { get; set; }
+        int Italic { set; }
     }
 
     public interface ParagraphFormat
     {
-        float LeftIndent { get; set; }
+        float LeftIndent { set; }
     }
 
     public class DocumentClass : Document
     {
-        internal const int True = -1, Undefined = 9999999;
         internal readonly StringBuilder Chars = new StringBuilder("\r");
         // One per character: Bold and Italic count for text, Indent and Bullet for paragraph marks.
         internal readonly List<Format> Formats = new List<Format> { new Format() };
@@ -166,12 +155,6 @@ namespace Microsoft.Office.Interop.Word
             Links.RemoveAll(l => l.Anchor.Start == l.Anchor.End);
             return end - start;
         }
-
-        internal int Flag(int start, int end, Func<Format, bool> flag)
-        {
-            var values = Enumerable.Range(start, end - start).Where(i => Chars[i] != '\r').Select(i => flag(Formats[i])).Distinct().ToList();
-            return values.Count > 1 ? Undefined : values.FirstOrDefault() ? True : 0;
-        }
     }
 
     class Format
@@ -192,10 +175,6 @@ namespace Microsoft.Office.Interop.Word
         public Selection Selection => this;
 
         public Range Range => new RangeClass(_selection.Document, _selection.Start, _selection.End);
-
-        public int Start { get => _selection.Start; set => _selection.Start = value; }
-
-        public int End { get => _selection.End; set => _selection.End = value; }
     }
 
     class RangeClass : Range, Font, ParagraphFormat, ListFormat, Paragraphs
@@ -211,17 +190,9 @@ namespace Microsoft.Office.Interop.Word
             document.Ranges.Add(this);
         }
 
-        public int Start
-        {
-            get { return _start; }
-            set { _start = Math.Max(0, Math.Min(value, Document.Length)); _end = Math.Max(_end, _start); }
-        }
+        public int Start => _start;
 
-        public int End
-        {
-            get { return _end; }
-            set { _end = Math.Max(0, Math.Min(value, Document.Length)); _start = Math.Min(_start, _end); }
-        }
+        public int End => _end;
 
         // Text inserted at a range's start goes before it; text inserted inside it widens it.
         internal void Moved(int position, int length)
@@ -255,7 +226,7 @@ namespace Microsoft.Office.Interop.Word
             _start = Document.Insert(_start, Text);
         }
 
-        public void InsertAfter(string Text)
+        void InsertAfter(string Text)
         {
             int start = _start, length = Document.Length;
             int at = Document.Insert(_end, Text);
@@ -282,7 +253,6 @@ namespace Microsoft.Office.Interop.Word
 
         public int Bold
         {
-            get { return Document.Flag(_start, _end, f => f.Bold); }
             set { Each(f => f.Bold = value != 0); }
         }
 
@@ -290,7 +260,6 @@ namespace Microsoft.Office.Interop.Word
 
         int Font.Italic
         {
-            get { return Document.Flag(_start, _end, f => f.Italic); }
             set { Each(f => f.Italic = value != 0); }
         }
 
@@ -303,13 +272,10 @@ namespace Microsoft.Office.Interop.Word
 
         float ParagraphFormat.LeftIndent
         {
-            get { return Document.Formats[Document.MarkAt(_start)].Indent; }
             set { foreach (int m in Document.Marks(_start, _end)) Document.Formats[m].Indent = value; }
         }
 
         public ListFormat ListFormat => this;
-
-        WdListType ListFormat.ListType => Document.Formats[Document.MarkAt(_start)].Bullet ? WdListType.wdListBullet : WdListType.wdListNoNumbering;
 
         // As in Word, bullets already on every paragraph of the range are taken off instead.
         void ListFormat.ApplyBulletDefault(ref object DefaultListBehavior)
@@ -329,7 +295,7 @@ namespace Microsoft.Office.Interop.Word
             return new ParagraphClass(new RangeClass(Document, at, at + 1));
         }
 
-        public Hyperlinks Hyperlinks => new HyperlinksClass(this);
+        public Hyperlinks Hyperlinks => new HyperlinksClass();
     }
 
     // A paragraph follows its mark: it runs from the end of the paragraph before it through that mark.
@@ -355,21 +321,6 @@ namespace Microsoft.Office.Interop.Word
 
     class HyperlinksClass : Hyperlinks
     {
-        readonly RangeClass _owner;
-
-        public HyperlinksClass(RangeClass owner)
-        {
-            _owner = owner;
-        }
-
-        IEnumerable<HyperlinkClass> Items => _owner.Document.Links
-            .Where(l => l.Anchor.Start < Math.Max(_owner.End, _owner.Start + 1) && l.Anchor.End > _owner.Start)
-            .OrderBy(l => l.Anchor.Start);
-
-        public int Count => Items.Count();
-
-        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
-
         // The text to display replaces the anchor's text; a collapsed anchor without it shows the address.
         public Hyperlink Add(object Anchor, ref object Address, ref object SubAddress, ref object ScreenTip, ref object TextToDisplay, ref object Target)
         {
@@ -388,17 +339,12 @@ namespace Microsoft.Office.Interop.Word
     class HyperlinkClass : Hyperlink
     {
         internal readonly RangeClass Anchor;
+        internal readonly string Address;
 
         public HyperlinkClass(RangeClass anchor, string address)
         {
             Anchor = anchor;
             Address = address;
         }
-
-        public string Address { get; }
-
-        public string TextToDisplay => Anchor.Text;
-
-        public Range Range => new RangeClass(Anchor.Document, Anchor.Start, Anchor.End);
     }
 }

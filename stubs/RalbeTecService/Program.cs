@@ -205,7 +205,16 @@ namespace RalbeTecService
                 }
             });
 
-            api.MapPut("/links/expiry", (HttpContext c, IdsBody b) => Links(store, c, b, t => t.Expiry = b.Expiry, false));
+            // Sets the expiry of the links the caller holds among the ids and passes over the others (an FTP link's id is 0).
+            api.MapPut("/links/expiry", (HttpContext c, IdsBody b) =>
+            {
+                lock (store)
+                {
+                    var account = Acc(c);
+                    store.Files.Where(t => b.Ids.Contains(t.Id) && t.AccountId == account.Id && t.Data != null).ToList().ForEach(t => t.Expiry = b.Expiry);
+                    return Results.Ok(true);
+                }
+            });
             api.MapPost("/links/change", (HttpContext c, IdsBody b) => Links(store, c, b, t => { t.Hash = Store.Key(); t.LastUpdated = DateTime.Now; }, true));
             api.MapPost("/links/share", (HttpContext c, IdsBody b) => Links(store, c, b, t => { t.Hash ??= Store.Key(); t.Expiry = b.Expiry; }, true, false));
             api.MapDelete("/links", (HttpContext c, [FromBody] IdsBody b) => Links(store, c, b, t => t.Hash = null, false));

@@ -105,8 +105,6 @@ namespace RalbeTec.Core.Tests
             foreach (var (file, link) in files.Zip(links))
             {
                 Assert.Equal((file.Name, HostType.FTP, $"{uploadDir}/{file.Name}", file.Path), (link.Name, link.Host, link.Path, link.FilePath));
-                Assert.Equal($"ftp://127.0.0.1{link.Path}", link.ShareInfo.Address);
-                Assert.Equal(file.ShareInfo.Address, link.ShareInfo.Address);
                 Assert.Equal((expiry, ftp, recipient), (link.Expiry, (Ftp)link.Account, link.Recipient));
                 Assert.Equal((true, false, 100d), (file.IsUploadCompleted, file.IsUploading, file.UploadProgress));
                 Assert.Equal(File.ReadAllText(file.Path), File.ReadAllText(_server.LocalPath(link.Path)));

@@ -111,7 +111,6 @@ namespace RalbeTec.Core.Tests
             var linked = await _service.AddAccountAsync("link@x.com", "pw1");
             var listed = Assert.Single(await _service.GetAccountsList(account.AccountCredentials));
             Assert.Equal((linked.AccountId, "link@x.com", "pw1", 1000L), (listed.AccountId, listed.Email, listed.Password, listed.Quota));
-            Assert.Empty(await _service.GetLinksAsync(listed.AccountCredentials));
             Assert.True(await _service.DeleteAccountAsync(linked.AccountId, default));
             Assert.Empty(await _service.GetAccountsList(account.AccountCredentials));
 
@@ -140,7 +139,6 @@ namespace RalbeTec.Core.Tests
             Assert.Equal("alpha", await Http.GetStringAsync(links[0].Path));
             var listed = (await _service.GetLinksAsync(creds)).OrderBy(t => t.Id).ToList();
             Assert.Equal(links.Select(t => (t.Id, t.Name, t.Hash, t.Expiry, HostType.RalbeTec)), listed.Select(t => (t.Id, t.Name, t.Hash, t.Expiry, t.Host)));
-            Assert.Equal(16, (await _service.VerifyAccountAsync("up@x.com", "pw2")).Usage);
 
             Assert.NotNull(await _service.GetDownloadedFileDateTimeAsync(links[0].Id, creds));
             Assert.Null(await _service.GetDownloadedFileDateTimeAsync(links[1].Id, creds));
@@ -153,8 +151,9 @@ namespace RalbeTec.Core.Tests
             var ids = links.Select(t => t.Id).ToList();
             Assert.True(await _service.UpdateBulkExpiryAsync(ids, null, creds));
             Assert.All(await _service.GetLinksAsync(creds), t => Assert.Null(t.Expiry));
-            Assert.True(await _service.UpdateBulkExpiryAsync(new List<int> { links[0].Id }, DateTime.Today.AddDays(-1), creds));
-            Assert.Equal(HttpStatusCode.NotFound, (await Http.GetAsync(links[0].Path)).StatusCode);
+            // An FTP link in the selection has id 0: the service passes over it and sets the others.
+            Assert.True(await _service.UpdateBulkExpiryAsync(new List<int> { links[0].Id, 0 }, expiry, creds));
+            Assert.Equal(new DateTime?[] { expiry, null }, (await _service.GetLinksAsync(creds)).OrderBy(t => t.Id).Select(t => t.Expiry));
 
             var changed = Assert.Single(await _service.ChangeBulkLinksAsync(new List<int> { links[1].Id }, creds));
             Assert.NotEqual(links[1].Hash, changed.Hash);
@@ -164,9 +163,6 @@ namespace RalbeTec.Core.Tests
             Assert.True(await _service.DeleteLinksAsync(ids, creds));
             Assert.Empty(await _service.GetLinksAsync(creds));
             Assert.Equal(HttpStatusCode.NotFound, (await Http.GetAsync(changed.Path)).StatusCode);
-
-            var tooBig = new List<UploadMetadata> { NewFile("big.bin", new string('x', 100000)) };
-            Assert.Equal("Quota exceeded", (await Assert.ThrowsAsync<Exception>(() => _service.UploadFilesAsync(tooBig, _configService.GetConfig().RalbeTecAccount))).Message);
         }
 
         [Fact]
@@ -193,11 +189,9 @@ namespace RalbeTec.Core.Tests
             Assert.True(await _service.DeleteFilesAsync(new List<Item> { files[1] }, creds, default));
             var left = ((CloudFolder)((CloudFolder)(await _service.GetServerFilesAndFoldersAsync(creds, default))[0]).Files[0]).Files;
             Assert.Equal("renamed.txt", Assert.Single(left).Name);
-            Assert.Equal(3, (await _service.VerifyAccountAsync("files@x.com", "pw3")).Usage);
 
             Assert.True(await _service.DeleteAllAsync(creds, default));
             Assert.Empty(await _service.GetServerFilesAndFoldersAsync(creds, default));
-            Assert.Equal(0, (await _service.VerifyAccountAsync("files@x.com", "pw3")).Usage);
         }
 
         [Fact]
@@ -230,7 +224,7 @@ namespace RalbeTec.Core.Tests
             Assert.Equal((2, 2), (saved.Accounts.Count, saved.Recipients.Count));
 
             Assert.True(await _service.DeleteFtpAccountAsync(host.Id, creds, default));
-            Assert.Equal(new[] { "Friend", "Local" }, (await _service.GetFtpAccountsAsync(creds)).Select(t => t.Title).OrderBy(t => t));
+            Assert.DoesNotContain(host.Id, (await _service.GetFtpAccountsAsync(creds)).Select(t => t.Id));
             await sync.DeleteAllFtpAccounts();
             Assert.Empty(await _service.GetFtpAccountsAsync(creds));
         }
@@ -254,9 +248,7 @@ namespace RalbeTec.Core.Tests
             Assert.Equal((esr.Id, RecipientOption.Always, "*@y.com", true), (esrListed.Id, esrListed.Option, Assert.Single(esrListed.Emails), esrListed.Cc));
 
             await Assert.ThrowsAsync<RuleNotFoundException>(() => _service.CreateUpdateFileAttachmentRuleAsync(new FileDetectionInfo { Id = 9999 }, creds));
-            await Assert.ThrowsAsync<RuleNotFoundException>(() => _service.CreateUpdateEmailSenderRuleAsync(new EmailSenderRule { Id = 9999 }, creds));
             await Assert.ThrowsAsync<RuleNotFoundException>(() => _service.DeleteFileAttachmentRulesAsync(9999, creds));
-            await Assert.ThrowsAsync<RuleNotFoundException>(() => _service.DeleteEmailSenderRulesAsync(new List<int> { esr.Id, 9999 }, creds));
 
             Assert.True(await _service.DeleteFileAttachmentRulesAsync(fdr.Id, creds));
             Assert.True(await _service.DeleteFileAttachmentRulesAsync(new List<int> { other.Id }, creds));

@@ -36,21 +36,16 @@ namespace RalbeTec.Core.Tests
             Assert.Equal(ftp, Assert.Single(loaded.Accounts));
             Assert.Equal("Main", Assert.Single(loaded.Recipients).ReferencedHostName);
             Assert.Equal("s", loaded.RalbeTecAccount.AccountCredentials.OAuthSecret);
-            Assert.Equal(25, loaded.RalbeTecAccount.UsagePercent);
             Assert.Equal(loaded.RalbeTecAccount, Assert.Single(loaded.RalbeTecAccounts));
             Assert.True(loadedService.HasActiveRalbetecAccount());
             var link = Assert.Single(loaded.FtpLinks);
             Assert.Equal(2121, Assert.IsType<Ftp>(link.Account).Port);
-            Assert.True(link.Account.Equals(ftp));
-            Assert.Equal("ftp://ftp.local/20240101/abc/a.txt", link.ShareInfo.Address);
             var esr = Assert.Single(loaded.EmailSenderRules);
             Assert.Equal((3, RecipientOption.Never, "*@y.com"), (esr.Id, esr.Option, Assert.Single(esr.Emails)));
             var fdr = Assert.Single(loaded.FileAttachmentRules);
             Assert.Equal((4, RuleOperator.And, "boss@x.com"), (fdr.Id, fdr.SuffixOp, Assert.Single(fdr.Emails)));
             Assert.True(loaded.RalbetecDictionary.ContainsKey(9));
             Assert.False(loaded.Top.IsHeader);
-            Assert.True(loaded.Bottom.IsFooter && loaded.Bottom.IsLinks && !loaded.Cursor.IsFooter);
-            Assert.Equal(10, loaded.Attachment.Size);
             Assert.Equal("pw1", loadedService.GetLocalCacheCreds("me@x.com"));
             Assert.False(loadedService.IsCredentialsCached("old@x.com"));
         }

@@ -1,6 +1,6 @@
 // The VSTO plumbing Visual Studio generates for an Outlook add-in, in its plainest form: the
 // runtime creates ThisAddIn with its factory, Initialize fills Application and Globals, and
-// InternalStartup hooks Startup and Shutdown.
+// FinishInitialization starts the add-in: InternalStartup hooks Startup and Shutdown, OnStartup raises Startup.
 namespace BelsaZo
 {
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.Outlook.OutlookAddInBase
@@ -18,7 +18,12 @@ namespace BelsaZo
             base.Initialize();
             Application = GetHostItem<Microsoft.Office.Interop.Outlook.Application>(typeof(Microsoft.Office.Interop.Outlook.Application), "Application");
             Globals.ThisAddIn = this;
+        }
+
+        protected override void FinishInitialization()
+        {
             InternalStartup();
+            OnStartup();
         }
 
         private void InternalStartup()
