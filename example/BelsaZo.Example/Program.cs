@@ -1,6 +1,7 @@
 // Plays Outlook's part for the add-in with the Office stand-ins (stubs/OfficeStandIns): the VSTO runtime loads
 // ThisAddIn, Outlook asks FlexRibbon for its ribbons, a compose window opens, its upload and settings buttons
-// are pressed and the mail is sent. The add-in's windows show where WPF runs (Windows). The service is the one RALBETEC_API_URL names.
+// are pressed and the mail is sent. The add-in's windows show where WPF runs (Windows). The service is the one
+// RALBETEC_API_URL names.
 using System;
 using System.ComponentModel.Design;
 using System.Linq;
