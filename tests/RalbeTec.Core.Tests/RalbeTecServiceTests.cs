@@ -3,6 +3,7 @@ using RalbeTec.Core.DTO;
 using RalbeTec.Core.DTO.ESR;
 using RalbeTec.Core.DTO.FDR;
 using RalbeTec.Core.Exceptions;
+using RalbeTec.Core.Helpers;
 using RalbeTec.Core.Model;
 using RalbeTec.Core.Model.Settings;
 using RalbeTec.Core.Services;
@@ -12,6 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -137,6 +139,7 @@ namespace RalbeTec.Core.Tests
             Assert.All(files, t => Assert.True(t.IsUploadCompleted && t.UploadProgress == 100));
             Assert.All(links, t => Assert.Equal((HostType.RalbeTec, "zip-pw", expiry, true), (t.Host, t.ZipPassword, t.Expiry, t.TransferId > 0)));
             Assert.Equal("alpha", await Http.GetStringAsync(links[0].Path));
+            Assert.Contains(links[0].Path, string.Format(Utils.GetDefaultFileUploadTemplate(), "#0563C1", "Download", links[0].Path, "zip-pw", expiry));
             var listed = (await _service.GetLinksAsync(creds)).OrderBy(t => t.Id).ToList();
             Assert.Equal(links.Select(t => (t.Id, t.Name, t.Hash, t.Expiry, HostType.RalbeTec)), listed.Select(t => (t.Id, t.Name, t.Hash, t.Expiry, t.Host)));
 
@@ -170,6 +173,8 @@ namespace RalbeTec.Core.Tests
         {
             var creds = await SignIn("files@x.com", "pw3");
             await _service.UploadFilesAsync(new List<UploadMetadata> { NewFile("one.txt", "one"), NewFile("two.txt", "two") }, _configService.GetConfig().RalbeTecAccount);
+            // A listing cancelled before it is sent leaves no token headers behind for the next call.
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => _service.GetServerFilesAndFoldersAsync(creds, new CancellationToken(true)));
             var day = Assert.IsType<CloudFolder>(Assert.Single(Assert.IsType<CloudFolder>(Assert.Single(await _service.GetServerFilesAndFoldersAsync(creds, default))).Files));
             var files = day.Files.Select(t => Assert.IsType<CloudFile>(t)).OrderBy(t => t.Id).ToList();
             Assert.Equal(new[] { "one.txt", "two.txt" }, files.Select(t => t.Name));

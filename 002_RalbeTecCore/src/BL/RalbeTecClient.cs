@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Formatting;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,8 +19,8 @@ using System.Threading.Tasks;
 namespace RalbeTec.Core.BL
 {
     /// <summary>
-    /// Wraps one shared HttpClient for the file-sharing web service. Per-user OAuth tokens are
-    /// added to the default headers only for the duration of one call.
+    /// Wraps one shared HttpClient for the file-sharing web service. Per-user OAuth tokens go on
+    /// each request's own headers, never on the shared default headers.
     /// </summary>
     public class RalbeTecClient
     {
@@ -96,21 +97,8 @@ namespace RalbeTec.Core.BL
         {
             try
             {
-                // The user token headers are added only when both values are present; otherwise
-                // the request carries just the consumer headers.
-                if (!string.IsNullOrEmpty(oAuthToken) && !string.IsNullOrEmpty(oAuthSecret))
+                using (HttpResponseMessage response = await SendAsync(HttpMethod.Post, url, body, oAuthToken, oAuthSecret, token))
                 {
-                    _client.DefaultRequestHeaders.Add("oauth-token", oAuthToken);
-                    _client.DefaultRequestHeaders.Add("oauth-secret", oAuthSecret);
-                }
-
-
-                using (HttpResponseMessage response = await _client.PostAsJsonAsync(url, body, token))
-                {
-                    // The token headers are removed once the response arrives, so the next call
-                    // starts without them unless it adds its own.
-                    _client.DefaultRequestHeaders.Remove("oauth-token");
-                    _client.DefaultRequestHeaders.Remove("oauth-secret");
                     return await GetResponse<T>(response);
                 }
             }
@@ -133,16 +121,9 @@ namespace RalbeTec.Core.BL
         {
             try
             {
-                if (!string.IsNullOrEmpty(oAuthToken) && !string.IsNullOrEmpty(oAuthSecret))
-                {
-                    _client.DefaultRequestHeaders.Add("oauth-token", oAuthToken);
-                    _client.DefaultRequestHeaders.Add("oauth-secret", oAuthSecret);
-                }
 
-                using (HttpResponseMessage response = await _client.PutAsJsonAsync(url, body, token))
+                using (HttpResponseMessage response = await SendAsync(HttpMethod.Put, url, body, oAuthToken, oAuthSecret, token))
                 {
-                    _client.DefaultRequestHeaders.Remove("oauth-token");
-                    _client.DefaultRequestHeaders.Remove("oauth-secret");
 
                     return await GetResponse<T>(response);
                 }
@@ -163,18 +144,11 @@ namespace RalbeTec.Core.BL
         {
             try
             {
-                if (!string.IsNullOrEmpty(oAuthToken) && !string.IsNullOrEmpty(oAuthSecret))
-                {
-                    _client.DefaultRequestHeaders.Add("oauth-token", oAuthToken);
-                    _client.DefaultRequestHeaders.Add("oauth-secret", oAuthSecret);
-                }
 
           
 
-                using (HttpResponseMessage response = await _client.DeleteAsync(url, token))
+                using (HttpResponseMessage response = await SendAsync(HttpMethod.Delete, url, null, oAuthToken, oAuthSecret, token))
                 {
-                    _client.DefaultRequestHeaders.Remove("oauth-token");
-                    _client.DefaultRequestHeaders.Remove("oauth-secret");
                     return await GetResponse<T>(response);
                 }
             }
@@ -194,16 +168,9 @@ namespace RalbeTec.Core.BL
         {
             try
             {
-                if (!string.IsNullOrEmpty(oAuthToken) && !string.IsNullOrEmpty(oAuthSecret))
-                {
-                    _client.DefaultRequestHeaders.Add("oauth-token", oAuthToken);
-                    _client.DefaultRequestHeaders.Add("oauth-secret", oAuthSecret);
-                }
 
-                using (HttpResponseMessage response = await _client.DeleteAsJsonAsync(url, body, token))
+                using (HttpResponseMessage response = await SendAsync(HttpMethod.Delete, url, body, oAuthToken, oAuthSecret, token))
                 {
-                    _client.DefaultRequestHeaders.Remove("oauth-token");
-                    _client.DefaultRequestHeaders.Remove("oauth-secret");
                     return await GetResponse<T>(response);
                 }
             }
@@ -225,11 +192,6 @@ namespace RalbeTec.Core.BL
 
             try
             {
-                if (!string.IsNullOrEmpty(oAuthToken) && !string.IsNullOrEmpty(oAuthSecret))
-                {
-                    _client.DefaultRequestHeaders.Add("oauth-token", oAuthToken);
-                    _client.DefaultRequestHeaders.Add("oauth-secret", oAuthSecret);
-                }
 
 
               
@@ -238,10 +200,8 @@ namespace RalbeTec.Core.BL
 
 
 
-                using (HttpResponseMessage response = await _client.GetAsync(url, token))
+                using (HttpResponseMessage response = await SendAsync(HttpMethod.Get, url, null, oAuthToken, oAuthSecret, token))
                 {
-                    _client.DefaultRequestHeaders.Remove("oauth-token");
-                    _client.DefaultRequestHeaders.Remove("oauth-secret");
                     return await GetResponse<T>(response);
                 }
             }
@@ -249,6 +209,25 @@ namespace RalbeTec.Core.BL
             {
                 Logger.LogError("Get failed", e);
                 throw e;
+            }
+        }
+
+        /// <summary>
+        /// Sends one request. The user token headers go on this request alone, and only when both
+        /// values are present; otherwise it carries just the consumer headers.
+        /// </summary>
+        private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string url, object body, string oAuthToken, string oAuthSecret, CancellationToken token)
+        {
+            using (var request = new HttpRequestMessage(method, url))
+            {
+                if (body != null)
+                    request.Content = new ObjectContent<object>(body, new JsonMediaTypeFormatter());
+                if (!string.IsNullOrEmpty(oAuthToken) && !string.IsNullOrEmpty(oAuthSecret))
+                {
+                    request.Headers.Add("oauth-token", oAuthToken);
+                    request.Headers.Add("oauth-secret", oAuthSecret);
+                }
+                return await _client.SendAsync(request, token);
             }
         }
 
@@ -375,7 +354,7 @@ namespace RalbeTec.Core.BL
         internal async Task DownloadFileAsync(string downloadPath, Item item, CancellationToken token)
         {
 
-            var response = await _client.GetAsync(item.Path, token);
+            using (var response = await _client.GetAsync(item.Path, token))
             if (response.IsSuccessStatusCode)
             {
                 var responseStream = await response.Content.ReadAsStreamAsync();

@@ -90,8 +90,7 @@ namespace RalbeTec.Core.Helpers
         public static string GetDefaultFileUploadTemplate(bool canUploadImage = false)
         {    
             
-            // Meant for string.Format, so any literal brace in these templates must stay doubled;
-            // the CSS in the other branch has single braces and would make string.Format throw.
+            // Meant for string.Format, so any literal brace in these templates must stay doubled.
             if(canUploadImage)
                 return "<html><head><meta http-equiv=Content-Type content=\"text/html; " +
             "charset=us-ascii\"><meta name=Generator content=\"Microsoft Word 15" +
@@ -123,16 +122,16 @@ namespace RalbeTec.Core.Helpers
 
             return "<html><head><meta http-equiv=Content-Type content=\"text/html; " +
             "charset=us-ascii\"><meta name=Generator content=\"Microsoft Word 15 " +
-            "(filtered)\"><style> <!-- /* Font Definitions */ @font-face {font-family:\"Cambria Math\"; " +
-            "panose-1:2 4 5 3 5 4 6 3 2 4;} @font-face {font-family:Calibri; " +
-            "panose-1:2 15 5 2 2 2 4 3 2 4;} /* Style Definitions */ p.MsoNormal, li.MsoNormal, " +
-            "div.MsoNormal {margin:0cm; margin-bottom:.0001pt; font-size:12.0pt; " +
-            "font-family:\"Times New Roman\",serif;} a:link, span.MsoHyperlink {color:#0563C1; " +
-            "text-decoration:underline;} a:visited, span.MsoHyperlinkFollowed {color:#954F72; " +
-            "text-decoration:underline;} span.main-text {mso-style-name:main-text;} " +
-            "span.download-text {mso-style-name:download-text;} .MsoChpDefault {font-size:10.0pt;} " +
-            "@page WordSection1 {size:595.3pt 841.9pt; margin:70.85pt 70.85pt 70.85pt 70.85pt;} " +
-            "div.WordSection1 {page:WordSection1;} --> </style> </head> <body lang=NL " +
+            "(filtered)\"><style> <!-- /* Font Definitions */ @font-face {{font-family:\"Cambria Math\"; " +
+            "panose-1:2 4 5 3 5 4 6 3 2 4;}} @font-face {{font-family:Calibri; " +
+            "panose-1:2 15 5 2 2 2 4 3 2 4;}} /* Style Definitions */ p.MsoNormal, li.MsoNormal, " +
+            "div.MsoNormal {{margin:0cm; margin-bottom:.0001pt; font-size:12.0pt; " +
+            "font-family:\"Times New Roman\",serif;}} a:link, span.MsoHyperlink {{color:#0563C1; " +
+            "text-decoration:underline;}} a:visited, span.MsoHyperlinkFollowed {{color:#954F72; " +
+            "text-decoration:underline;}} span.main-text {{mso-style-name:main-text;}} " +
+            "span.download-text {{mso-style-name:download-text;}} .MsoChpDefault {{font-size:10.0pt;}} " +
+            "@page WordSection1 {{size:595.3pt 841.9pt; margin:70.85pt 70.85pt 70.85pt 70.85pt;}} " +
+            "div.WordSection1 {{page:WordSection1;}} --> </style> </head> <body lang=NL " +
             "link=\"#0563C1\" vlink=\"#954F72\"> <div class=WordSection1> <p class=MsoNormal><span " +
             "lang=EN-GB> </span></p> <table class=MsoTableGrid border=0 " +
             "cellspacing=0 cellpadding=0 style='border-collapse:collapse;border:none'> <tr><td width=472 " +
@@ -190,12 +189,12 @@ namespace RalbeTec.Core.Helpers
         }
 
         /// <summary>
-        /// Name has minute and second resolution with a 12-hour clock and no AM/PM, so two zips
-        /// made twelve hours apart, or within one second, share a name.
+        /// Name has millisecond resolution on a 24-hour clock, so zips made one after another get
+        /// their own names.
         /// </summary>
         public static string GetZippedFileName()
         {
-            return System.IO.Path.Combine(GetAppDataFolder() + "\\Ralbetec", DateTime.Now.ToString("MM-dd-yyyy_hh-mm_ss") + ".zip");
+            return System.IO.Path.Combine(GetAppDataFolder() + "\\Ralbetec", DateTime.Now.ToString("MM-dd-yyyy_HH-mm_ss_fff") + ".zip");
         }
         /// <summary>
         /// Deletes every zip directly in the Ralbetec AppData folder; a file that cannot be deleted
