@@ -214,14 +214,12 @@ namespace ValmeMex.ViewModel
 
         /// <summary>
         /// Each account message resets the screen and creates a new cancellation source. Load,
-        /// delete, download and rename all use this one source until the next account message
-        /// replaces it.
+        /// delete, download and rename all use this one source; delete, download and rename
+        /// replace it first if it was cancelled.
         /// </summary>
         private async void OnAccountServerMessageReceived(AccountServerMessage obj)
         {
             Logger.LogInfo("OnAccountServerMessageReceived");
-            // Once cancelled, this source stays cancelled for every later operation on the same
-            // account, because only this handler creates a new one.
             _cancellationToken = new CancellationTokenSource();
             _contextId = obj.ContextId;
             // The tree, search text, status and chosen recipient from the previous account are
@@ -369,8 +367,8 @@ namespace ValmeMex.ViewModel
         }
 
         /// <summary>
-        /// Deletes the selected files, removes their stored links from the config, updates the tree
-        /// and tells the open message to drop those links.
+        /// Deletes the selected files, removes their stored links from the config, and removes the
+        /// deleted files from the tree and their links from the open message.
         /// </summary>
         public async void ExecuteRemoveCommand()
         {
@@ -381,9 +379,12 @@ namespace ValmeMex.ViewModel
             // The count starts at 1, so the progress shows the file being worked on, for example
             // "1 of 3", and not the number already finished.
             this.CurrentCount = 1;
+            if (_cancellationToken.IsCancellationRequested)
+                _cancellationToken = new CancellationTokenSource();
             var selectedFiles = GetSelectedFiles(Folders);
             this.TotalCount = selectedFiles.Count;
             bool isConfigChanged = false;
+            var deletedFiles = new List<Item>();
             if (selectedFiles.Count > 0)
             {
                 try
@@ -399,6 +400,7 @@ namespace ValmeMex.ViewModel
                                 bool result = await _ftpClientService.DeleteFileAsync(file.Path, _cancellationToken.Token);
                                 if (result)
                                 {
+                                    deletedFiles.Add(file);
                                     // Stored FTP links are matched by path. Ralbetec links below
                                     // are matched by hash.
                                     var filePath = Config.FtpLinks.FirstOrDefault(t => t.Path == file.Path);
@@ -430,6 +432,7 @@ namespace ValmeMex.ViewModel
 
                         if (await _ralbeTecClientService.DeleteFilesAsync(selectedFiles, ((RalbeTecAccount)_account).AccountCredentials, _cancellationToken.Token))
                         {
+                            deletedFiles.AddRange(selectedFiles);
                             foreach(var item in selectedFiles)
                             {
                                 var filePath =
@@ -460,10 +463,9 @@ namespace ValmeMex.ViewModel
             {
                 ConfigService.SaveConfig();
             }
-            // The tree and the message are updated from the selection no matter what each delete
-            // returned.
-            RemoveSelectedFilesFromTree(this.Folders);
-            UpdateMailMessage(selectedFiles);
+            // Only files the server confirmed deleted leave the tree and the message.
+            RemoveSelectedFilesFromTree(this.Folders, deletedFiles);
+            UpdateMailMessage(deletedFiles);
             this.IsActive = false;
             this.IsDeleting = false;
         }
@@ -484,9 +486,10 @@ namespace ValmeMex.ViewModel
             MessengerHelper.BroadcastMessage(new ShareLinkMessage() { Links = files, Action = ShareLinkAction.Remove }, _contextId);
         }
         /// <summary>
-        /// Walks backwards, so removing an item does not shift the indexes still to be visited.
+        /// Removes selected files that are in deletedFiles (matched by path). Walks backwards, so
+        /// removing an item does not shift the indexes still to be visited.
         /// </summary>
-        private void RemoveSelectedFilesFromTree(ObservableCollection<ItemModel> folders)
+        private void RemoveSelectedFilesFromTree(ObservableCollection<ItemModel> folders, List<Item> deletedFiles)
         {
 
             for (int i = folders.Count - 1; i >= 0; i--)
@@ -495,7 +498,7 @@ namespace ValmeMex.ViewModel
                 if(item is FolderModel)
                 {
                     var filesArray = ((FolderModel)item).Files;
-                    IEnumerable<ItemModel> selectedFiles = filesArray.Where(t => t.IsSelected);
+                    IEnumerable<ItemModel> selectedFiles = filesArray.Where(t => t.IsSelected && deletedFiles.Any(d => d.Path == t.Path));
                     if(selectedFiles != null)
                     {
                         var selectedFilesList = selectedFiles.ToList();
@@ -512,18 +515,18 @@ namespace ValmeMex.ViewModel
                         }
                         else
                         {
-                            RemoveSelectedFilesFromTree(filesArray);
+                            RemoveSelectedFilesFromTree(filesArray, deletedFiles);
                         }
                     }
                     else
                     {
-                        RemoveSelectedFilesFromTree(filesArray);
+                        RemoveSelectedFilesFromTree(filesArray, deletedFiles);
                     }
                 }
                 else
                 {
                     var file = item as FileModel;
-                    if (file.IsSelected)
+                    if (file.IsSelected && deletedFiles.Any(d => d.Path == file.Path))
                     {
                         // Selection is cleared before removal, so the removed item no longer
                         // counts as selected.
@@ -586,7 +589,7 @@ namespace ValmeMex.ViewModel
             var files = GetSelectedFiles(Folders);
             List<UploadedFileInfo> links = new List<UploadedFileInfo>();
             // For Ralbetec the server creates the links. If the call fails, the error is logged
-            // and no links are sent.
+            // and shown in the status, and no links are sent.
             if(_cloudType == CloudType.Ralbetec)
             {
                 try
@@ -605,6 +608,7 @@ namespace ValmeMex.ViewModel
                 catch (Exception ex)
                 {
                     Logger.LogError("Sharelinx failed: " + ex.Message, ex);
+                    this.Message = "Share link(s) FAILED. Error: " + ex.Message;
                 }
             }
             else
@@ -647,6 +651,8 @@ namespace ValmeMex.ViewModel
             this.IsActive = true;
             IsDeleting = false;
             this.Message = "File(s) download is in progress...";
+            if (_cancellationToken.IsCancellationRequested)
+                _cancellationToken = new CancellationTokenSource();
             var selectedFiles = GetSelectedFiles(Folders);
             try
             {
@@ -658,9 +664,9 @@ namespace ValmeMex.ViewModel
                 {
                     await _ralbeTecClientService.DownloadFilesAsync(downloadPath, selectedFiles, ((RalbeTecAccount)_account).AccountCredentials, _cancellationToken.Token);
                 }
-                // This stores the parent of the chosen folder. For example "C:\Users\me\Downloads"
-                // becomes "C:\Users\me", and that is the folder the location button opens.
-                _downloadLocation = Path.GetDirectoryName(downloadPath);
+                // The files are downloaded into the chosen folder, so that is the folder the
+                // location button opens.
+                _downloadLocation = downloadPath;
                 this.Message = "File(s) downloaded successfully.";
                 this.ShowLocationButton = true;
                 this.ShowStatus = true;
@@ -694,14 +700,16 @@ namespace ValmeMex.ViewModel
             this.ShowLocationButton = false;
             this.ShowStatus = false;
             this.Message = "Renaming file: " + oldText + " to: " + fileModel.Name;
+            if (_cancellationToken.IsCancellationRequested)
+                _cancellationToken = new CancellationTokenSource();
             if (_cloudType == CloudType.FTP)
             {
                 try
                 {
                     string sourcePath = fileModel.Path;
-                    // Every place oldText appears in the path is replaced, folder names included.
-                    // For example "/docs/a/a.txt" renamed from "a" to "b" becomes "/docs/b/b.txt".
-                    string destinationPath = fileModel.Path.Replace(oldText, fileModel.Name);
+                    // Only the last path segment, the file name, is replaced. For example
+                    // "/docs/a/a.txt" renamed from "a.txt" to "b.txt" becomes "/docs/a/b.txt".
+                    string destinationPath = fileModel.Path.Substring(0, fileModel.Path.LastIndexOf('/') + 1) + fileModel.Name;
                     await _ftpClientService.RenameFilesAsync(sourcePath, destinationPath, _cancellationToken.Token);
                     fileModel.Path = destinationPath;
                     var filePath = Config.FtpLinks.FirstOrDefault(t => t.Path == sourcePath);
@@ -716,33 +724,47 @@ namespace ValmeMex.ViewModel
                 catch (Exception ex)
                 {
                     Logger.LogError("Rename file FAILED", ex);
+                    fileModel.Name = oldText;
                     this.Message = "Rename file FAILED. Error: " + ex.Message;
+                    this.IsActive = false;
+                    return;
                 }
             }
             else if (_cloudType == CloudType.Ralbetec)
             {
-                // Ralbetec renames by id, and the path and share path are taken from the server's
-                // result. A null result leaves the model unchanged.
-                var result = await _ralbeTecClientService.RenameFileAsync(fileModel.Id, fileModel.Name, ((RalbeTecAccount)_account).AccountCredentials, _cancellationToken.Token);
-                if (result != null)
+                try
                 {
-                    fileModel.Path = result.Path;
-                    fileModel.SharePath = ((CloudFile)result).SharePath;
-                    // The hash is used to find the stored link, and it does not change when the
-                    // file is renamed.
-                    var filePath = Config.RalbetecLinks.FirstOrDefault(t => t.Hash == fileModel.Hash);
-                    if (filePath != null)
+                    // Ralbetec renames by id, and the path and share path are taken from the server's
+                    // result. A null result leaves the model unchanged.
+                    var result = await _ralbeTecClientService.RenameFileAsync(fileModel.Id, fileModel.Name, ((RalbeTecAccount)_account).AccountCredentials, _cancellationToken.Token);
+                    if (result != null)
                     {
-                        filePath.Path = fileModel.Path;
-                        filePath.Name = fileModel.Name;
-                        filePath.Hash = fileModel.Hash;
-                        ConfigService.SaveConfig();
+                        fileModel.Path = result.Path;
+                        fileModel.SharePath = ((CloudFile)result).SharePath;
+                        // The hash is used to find the stored link, and it does not change when the
+                        // file is renamed.
+                        var filePath = Config.RalbetecLinks.FirstOrDefault(t => t.Hash == fileModel.Hash);
+                        if (filePath != null)
+                        {
+                            filePath.Path = fileModel.Path;
+                            filePath.Name = fileModel.Name;
+                            filePath.Hash = fileModel.Hash;
+                            ConfigService.SaveConfig();
 
+                        }
                     }
                 }
+                catch (Exception ex)
+                {
+                    Logger.LogError("Rename file FAILED", ex);
+                    fileModel.Name = oldText;
+                    this.Message = "Rename file FAILED. Error: " + ex.Message;
+                    this.IsActive = false;
+                    return;
+                }
             }
-            // The status line is cleared at the end, so an FTP error message set above is replaced
-            // by an empty one.
+            // The status line is cleared once the rename succeeded; a failure above keeps its
+            // error message and the old name.
             this.Message = "";
             this.IsActive = false;
         }
@@ -778,8 +800,9 @@ namespace ValmeMex.ViewModel
         }
 
         /// <summary>
-        /// Cancels the shared source used by the current load or operation. A new command object is
-        /// created each time this property is read.
+        /// Cancels the shared source used by the current load or operation; the next delete,
+        /// download or rename replaces it. A new command object is created each time this
+        /// property is read.
         /// </summary>
         public RelayCommand CancelCommand => new RelayCommand(() =>
         {
@@ -800,16 +823,28 @@ namespace ValmeMex.ViewModel
 
         /// <summary>
         /// Collapses everything first, so only folders with a match get expanded. The filter
-        /// assumes a two-level tree: top-level folders, then subfolders, then files.
+        /// expects top-level folders, then subfolders, then files; a file directly in the root or
+        /// in a top-level folder is matched by name like the others.
         /// </summary>
         private void ApplyFilter()
         {
             CollapseAllNodes(Folders);
             CollectionViewSource.GetDefaultView(Folders).Filter = itemModel =>
             {
+                if (itemModel is FileModel)
+                    return ((FileModel)itemModel).Name.Contains(SearchText, StringComparison.OrdinalIgnoreCase);
                 var folderView = CollectionViewSource.GetDefaultView(((FolderModel)itemModel).Files);
                 folderView.Filter = folderModel =>
                 {
+                    if (folderModel is FileModel)
+                    {
+                        var isFileContains = ((FileModel)folderModel).Name.Contains(SearchText, StringComparison.OrdinalIgnoreCase);
+                        if (isFileContains && !string.IsNullOrEmpty(SearchText) && !((FolderModel)itemModel).IsExpanded)
+                        {
+                            ((FolderModel)itemModel).IsExpanded = true;
+                        }
+                        return isFileContains;
+                    }
                     var fileView = CollectionViewSource.GetDefaultView(((FolderModel)folderModel).Files);
                     fileView.Filter =
                         fileModel =>

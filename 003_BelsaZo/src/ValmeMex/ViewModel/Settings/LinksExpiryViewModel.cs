@@ -38,9 +38,10 @@ namespace ValmeMex.ViewModel.Settings
                     }
                     else
                     {
-                        // Clearing the date also clears the time, but ExpiryDate keeps its last
-                        // value, so OK can stay enabled.
+                        // Clearing the date also clears the time and the expiry, so OK is disabled.
                         _expiryTimePart = null;
+                        ExpiryDate = null;
+                        OkCommand.RaiseCanExecuteChanged();
                     }
                     RaisePropertyChanged(() => ExpiryTimePart);
 
@@ -74,6 +75,11 @@ namespace ValmeMex.ViewModel.Settings
                     if (ExpiryDatePart != null && ExpiryTimePart != null)
                     {
                         ExpiryDate = ExpiryDatePart?.AddTicks(ExpiryTimePart.Value.TimeOfDay.Ticks);
+                        OkCommand.RaiseCanExecuteChanged();
+                    }
+                    else
+                    {
+                        ExpiryDate = null;
                         OkCommand.RaiseCanExecuteChanged();
                     }
                 }
@@ -128,8 +134,9 @@ namespace ValmeMex.ViewModel.Settings
             {
                 MessengerHelper.BroadcastMessage(new ExpiryDateMessage() { Expiry = ExpiryDate }, null);
             }
-            // Resets the flow after each choice. OkCommand's enabled state is not refreshed here.
+            // Resets the flow after each choice and disables OK until a new expiry is picked.
             ExpiryDate = null;
+            OkCommand.RaiseCanExecuteChanged();
             isForFileRepo = false;
             ActionText = "Cancel";
 
@@ -154,6 +161,7 @@ namespace ValmeMex.ViewModel.Settings
             }
 
             ExpiryDate = null;
+            OkCommand.RaiseCanExecuteChanged();
             isForFileRepo = false;
             ActionText = "Cancel";
         }

@@ -167,44 +167,52 @@ namespace ValmeMex.ViewModel.Settings
                 ShowStatus = false;
                 Message = "Updating links expiry";
 
-                // The local config and the models change only after the server reports success, so
-                // a failed call leaves the displayed expiry untouched.
-                if (await UpdateBulkExpiry(items, obj.Expiry))
+                try
                 {
-                    DateTime? expiry = obj.Expiry;
-                    foreach (var item in items)
+                    // The local config and the models change only after the server reports success, so
+                    // a failed call leaves the displayed expiry untouched.
+                    if (await UpdateBulkExpiry(items, obj.Expiry))
                     {
-                        UploadedFileInfo uploadedFileInfo = null;
-                        if (item.Host == HostType.FTP)
+                        DateTime? expiry = obj.Expiry;
+                        foreach (var item in items)
                         {
-                            // FTP entries are matched by path and Ralbetec entries by id, the same
-                            // keys used elsewhere in this class.
-                            uploadedFileInfo = Config.FtpLinks.Where(t => t.Path == item.Path).FirstOrDefault();
+                            UploadedFileInfo uploadedFileInfo = null;
+                            if (item.Host == HostType.FTP)
+                            {
+                                // FTP entries are matched by path and Ralbetec entries by id, the same
+                                // keys used elsewhere in this class.
+                                uploadedFileInfo = Config.FtpLinks.Where(t => t.Path == item.Path).FirstOrDefault();
+                            }
+                            else if (item.Host == HostType.RalbeTec)
+                            {
+                                uploadedFileInfo = Config.RalbetecLinks.Where(t => t.Id == item.Id).FirstOrDefault();
+                            }
+                            if (!expiry.HasValue)
+                            {
+                                uploadedFileInfo.Expiry = null;
+                                item.Expiry = null;
+                            }
+                            else
+                            {
+                                uploadedFileInfo.Expiry = expiry;
+                                item.Expiry = expiry;
+                            }
+                            // Clearing IsPathChanged marks this save as an expiry edit and not a path
+                            // change.
+                            uploadedFileInfo.IsPathChanged = false;
                         }
-                        else if (item.Host == HostType.RalbeTec)
-                        {
-                            uploadedFileInfo = Config.RalbetecLinks.Where(t => t.Id == item.Id).FirstOrDefault();
-                        }
-                        if (!expiry.HasValue)
-                        {
-                            uploadedFileInfo.Expiry = null;
-                            item.Expiry = null;
-                        }
-                        else
-                        {
-                            uploadedFileInfo.Expiry = expiry;
-                            item.Expiry = expiry;
-                        }
-                        // Clearing IsPathChanged marks this save as an expiry edit and not a path
-                        // change.
-                        uploadedFileInfo.IsPathChanged = false;
-                    }
 
-                    ConfigService.SaveConfig();
-                    LinksViewSource.View.Refresh();
-                    Message = "";
-                    IsActive = false;
-                    _messageService.ShowMessage("Links expiry updated successfully!", "Ralbetec", MessageBoxType.Information);
+                        ConfigService.SaveConfig();
+                        LinksViewSource.View.Refresh();
+                        Message = "";
+                        IsActive = false;
+                        _messageService.ShowMessage("Links expiry updated successfully!", "Ralbetec", MessageBoxType.Information);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _messageService.ShowMessage("ERROR in updating links expiry: " + ex.Message, "Ralbetec", MessageBoxType.Error);
+                    Logger.LogError("Update links expiry FAILED", ex);
                 }
                 // The busy state is reset on both the success and the failure path.
                 Message = "";
@@ -422,49 +430,59 @@ namespace ValmeMex.ViewModel.Settings
             List<UploadedFileInfoModel> items = Links.Where(t => t.IsSelected).ToList();
             Logger.LogInfo("Changing links....");
             var ralbetecItems = items.Where(t => t.Host == HostType.RalbeTec).ToList();
-            var ralbeTecLinks = await ChangeLinks(ralbetecItems);
-            if (ralbeTecLinks.Count > 0)
+            try
             {
-                // One timestamp is shared by every link in the batch, so the config and the models
-                // report the same LastUpdated.
-                DateTime now = DateTime.Now;
-                foreach (var info in ralbeTecLinks)
+                var ralbeTecLinks = await ChangeLinks(ralbetecItems);
+                if (ralbeTecLinks.Count > 0)
                 {
-                    var config = Config.RalbetecLinks.Where(t => t.Id == info.Id).FirstOrDefault();
-                    if (config != null)
+                    // One timestamp is shared by every link in the batch, so the config and the models
+                    // report the same LastUpdated.
+                    DateTime now = DateTime.Now;
+                    foreach (var info in ralbeTecLinks)
                     {
-                        config.Path = info.Path;
-                        config.Hash = info.Hash;
-                        config.LastUpdated = now;
-                        config.IsPathChanged = true;
-                    }
+                        var config = Config.RalbetecLinks.Where(t => t.Id == info.Id).FirstOrDefault();
+                        if (config != null)
+                        {
+                            config.Path = info.Path;
+                            config.Hash = info.Hash;
+                            config.LastUpdated = now;
+                            config.IsPathChanged = true;
+                        }
 
-                    var link = Links.Where(t => t.Id == info.Id).FirstOrDefault();
-                    if (link != null)
-                    {
-                        link.Path = info.Path;
-                        link.Hash = info.Hash;
-                        link.LastUpdated = now;
+                        var link = Links.Where(t => t.Id == info.Id).FirstOrDefault();
+                        if (link != null)
+                        {
+                            link.Path = info.Path;
+                            link.Hash = info.Hash;
+                            link.LastUpdated = now;
+                        }
                     }
                 }
+
+                // Ralbetec items are removed from the list here, so the progress counter below counts
+                // FTP items only. For example, with two Ralbetec and three FTP items selected, it
+                // shows 1/3 to 3/3.
+                items.RemoveAll(t => t.Host == HostType.RalbeTec);
+
+                foreach (UploadedFileInfoModel item in items)
+                {
+                    Logger.LogInfo("Changing link: " + item.Path);
+                    Message = $"Changing links...: ({counter}/{items.Count})";
+                    await ChangeLink(item, true);
+                    Logger.LogInfo("Link changed to: " + item.Path);
+                    counter++;
+                }
+                Message = "";
+                IsActive = false;
+                _messageService.ShowMessage("Links changed successfully!", "Ralbetec", MessageBoxType.Information);
             }
-
-            // Ralbetec items are removed from the list here, so the progress counter below counts
-            // FTP items only. For example, with two Ralbetec and three FTP items selected, it
-            // shows 1/3 to 3/3.
-            items.RemoveAll(t => t.Host == HostType.RalbeTec);
-
-            foreach (UploadedFileInfoModel item in items)
+            catch (Exception ex)
             {
-                Logger.LogInfo("Changing link: " + item.Path);
-                Message = $"Changing links...: ({counter}/{items.Count})";
-                await ChangeLink(item, true);
-                Logger.LogInfo("Link changed to: " + item.Path);
-                counter++;
+                Message = "";
+                IsActive = false;
+                _messageService.ShowMessage("ERROR in changing links: " + ex.Message, "Ralbetec", MessageBoxType.Error);
+                Logger.LogError("Change links FAILED", ex);
             }
-            Message = "";
-            IsActive = false;
-            _messageService.ShowMessage("Links changed successfully!", "Ralbetec", MessageBoxType.Information);
         }
         #endregion
 
@@ -583,6 +601,7 @@ namespace ValmeMex.ViewModel.Settings
                         var isDeleted = await _ralbeTecClientService.DeleteLinksAsync(links, Config.RalbeTecAccount.AccountCredentials);
                         if (isDeleted)
                         {
+                            isConfigChanged = true;
                             foreach (var id in links)
                             {
                                 var link = Links.Where(t => t.Id == id).FirstOrDefault();
@@ -617,15 +636,14 @@ namespace ValmeMex.ViewModel.Settings
                     }
                 }
 
-                // The Remove broadcast carries every selected item, including any whose deletion
-                // failed or was skipped.
+                // The Remove broadcast carries only the selected items that were deleted, i.e. are
+                // no longer listed.
                 MessengerHelper.BroadcastMessage(new ShareLinkMessage()
                 {
-                    Links = items.Select(t => t.ToUploadedFileInfo()).ToList(),
+                    Links = items.Where(t => !Links.Contains(t)).Select(t => t.ToUploadedFileInfo()).ToList(),
                     Action = ShareLinkAction.Remove
                 }, _contextId);
-                // The config is saved only when isConfigChanged is set, and only the FTP branch
-                // sets it.
+                // The config is saved only when isConfigChanged is set, i.e. a link was deleted.
                 if (isConfigChanged)
                 {
                     ConfigService.SaveConfig();
@@ -671,7 +689,7 @@ namespace ValmeMex.ViewModel.Settings
             }
             ShareLinkMessage msg = new ShareLinkMessage()
             {
-                Links = updatedLinks?.Count > 0 ? updatedLinks : items.ToLinks(),               
+                Links = updatedLinks?.Count > 0 ? updatedLinks.Concat(items.Where(t => t.Host != HostType.RalbeTec).ToList().ToLinks()).ToList() : items.ToLinks(),               
                 Action = ShareLinkAction.Add
             };
 
@@ -867,7 +885,8 @@ namespace ValmeMex.ViewModel.Settings
                 // The link's parent directory name is swapped for a new GUID to produce a new URL.
                 // For example, "/pub/abc/f.txt" becomes "/pub/<guid>/f.txt".
                 string dirToSwap = Directory.GetParent(info.Path).Name;
-                string newPath = info.Path.Replace(dirToSwap, Guid.NewGuid().ToString());
+                int dirIndex = info.Path.LastIndexOf("/" + dirToSwap + "/", StringComparison.Ordinal) + 1;
+                string newPath = info.Path.Remove(dirIndex, dirToSwap.Length).Insert(dirIndex, Guid.NewGuid().ToString());
                 string sourceDirectory = Path.GetDirectoryName(oldPath);
                 // On Windows, Path.GetDirectoryName returns backslashes; FTP expects forward
                 // slashes. For example, "\pub\abc" becomes "/pub/abc".
@@ -932,6 +951,7 @@ namespace ValmeMex.ViewModel.Settings
                     }
 
                     info.Path = result[0].Path;
+                    info.Hash = result[0].Hash;
                     info.LastUpdated = time;
                     IsActive = false;
                     if (!isBulkUpdate)
