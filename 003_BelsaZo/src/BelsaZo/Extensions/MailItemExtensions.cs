@@ -237,6 +237,7 @@ namespace BelsaZo.Extensions
             int cnt = 1;
 
             object missing = System.Reflection.Missing.Value;
+            object collapseEnd = Word.WdCollapseDirection.wdCollapseEnd;
 
             var par = range.Paragraphs.Add();
             range = par.Range;
@@ -255,6 +256,8 @@ namespace BelsaZo.Extensions
                 range = range.Paragraphs.Add().Range;
                 range.Text = $"Link {cnt}: ";
 
+                // The link goes after the label, so its display text does not replace the label.
+                range.Collapse(ref collapseEnd);
                 range.Hyperlinks.Add(range, ref address, ref missing, ref missing, ref textToDisplay, ref missing);
                 cnt++;
                 range.InsertParagraphAfter();

@@ -327,9 +327,9 @@ namespace BelsaZo.Helpers
             }
             List<string> ruleEmails = fileDetectionRule.Emails;
             // Addresses the rule allows are removed from the result. Except also drops duplicates
-            // and compares with the default case-sensitive comparer. For example, To [a@x, b@x,
-            // a@x] with allowed [b@x] gives [a@x].
-            return list.Except(ruleEmails).ToList();
+            // and ignores letter case. For example, To [a@x, B@x, a@x] with allowed [b@x] gives
+            // [a@x].
+            return list.Except(ruleEmails, StringComparer.InvariantCultureIgnoreCase).ToList();
         }
     }
 }

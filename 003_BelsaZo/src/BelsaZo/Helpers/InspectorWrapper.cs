@@ -338,7 +338,7 @@ namespace BelsaZo.Helpers
 
             var message = new ShareLinkMessage
             {
-                Links = _links,
+                Links = _links?.ToList() ?? new List<UploadedFileInfo>(),
                 LinkPosition = LinkInsertPosition.Bottom,
 
             };
@@ -412,7 +412,7 @@ namespace BelsaZo.Helpers
         internal bool ValidateEmailSenderRules(MailItem item)
         {
             var recipients = item.GetRecipientsDetail();
-            var email = item.SendUsingAccount.SmtpAddress;
+            var email = item.SendUsingAccount?.SmtpAddress;
             // With no recipients, the sender rule is not evaluated and sending is allowed.
             if (recipients.Count > 0)
             {

@@ -32,10 +32,15 @@ namespace BelsaZo.Helpers
                 {
                     singleRibbon.Invalidate();
                 }
-                // ActiveInspector() returns null when no inspector window is open.
-                foreach (Microsoft.Office.Tools.Ribbon.IRibbonExtension singleRibbon in Globals.Ribbons[Globals.ThisAddIn.Application.ActiveInspector()])
+                // ActiveInspector() returns null when no inspector window is open; then there is no
+                // inspector ribbon to refresh.
+                var inspector = Globals.ThisAddIn.Application.ActiveInspector();
+                if (inspector != null)
                 {
-                    singleRibbon.Invalidate();
+                    foreach (Microsoft.Office.Tools.Ribbon.IRibbonExtension singleRibbon in Globals.Ribbons[inspector])
+                    {
+                        singleRibbon.Invalidate();
+                    }
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace BelsaZo.MarkupExtensions
                 if (enumType.IsEnum == false)
                     throw new ArgumentException("Type must be an Enum.");
 
-                _enumType = value;
+                _enumType = enumType;
             }
         }
 

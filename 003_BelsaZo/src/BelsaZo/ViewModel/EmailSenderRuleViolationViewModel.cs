@@ -116,6 +116,7 @@ namespace BelsaZo.ViewModel
                 IsActive = true;
 
                 var rule = Config.EmailSenderRules.Where(t => t.Id == selected.Id).FirstOrDefault();
+                var emails = rule.Emails.ToList();
 
                 if (handler == Handlers.Ignored)
                 {
@@ -149,6 +150,12 @@ namespace BelsaZo.ViewModel
                 catch (Exception ex)
                 {
                     Logger.LogError("Failed to update rule", ex);
+                    // The rule keeps what the service has, and the item is not handled.
+                    rule.Emails = emails;
+                    if (handler == Handlers.Authorized)
+                        selected.IsAuthorized = false;
+                    else
+                        selected.IsIgnored = false;
                 }
 
                 IsActive = false;

@@ -157,6 +157,7 @@ namespace BelsaZo.ViewModel
                 {
                     Logger.LogInfo($"Updating rule: {vRule.Id}");
                     var rule = Config.FileAttachmentRules.Where(t => t.Id == vRule.Id).FirstOrDefault();
+                    var emails = rule.Emails.ToList();
                     // Ignoring removes each listed recipient from the rule's Emails; authorizing
                     // appends them all, with no check for duplicates. Recipients are split on
                     // comma, semicolon and CRLF, and empty entries are dropped.
@@ -176,8 +177,8 @@ namespace BelsaZo.ViewModel
                     }
 
 
-                    // A failed server update is only logged, so the loop goes on to the next rule
-                    // and the local change to Emails stays in place.
+                    // A failed server update is logged, the rule's Emails go back to what they
+                    // were and the group is not handled; the loop goes on to the next rule.
                     try
                     {
                         await _ralbetecService.CreateUpdateFileAttachmentRuleAsync(rule,
@@ -186,6 +187,11 @@ namespace BelsaZo.ViewModel
                     catch (System.Exception e)
                     {
                         Logger.LogError("Failed to update rule", e);
+                        rule.Emails = emails;
+                        if (handler == Handlers.Authorized)
+                            item1.IsAuthorized = false;
+                        else
+                            item1.IsIgnored = false;
                     }
                 }
 

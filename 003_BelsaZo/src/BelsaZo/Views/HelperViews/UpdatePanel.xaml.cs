@@ -25,6 +25,7 @@ namespace BelsaZo.Views.HelperViews
             InitializeComponent();
             _downloadUrl = url;
             Loaded += UpdatePanel_Loaded;
+            Closed += UpdatePanel_Closed;
 
             var srv = SimpleIoc.Default.GetInstance<IConfigService>();
             _config = srv.GetConfig();
@@ -45,6 +46,13 @@ namespace BelsaZo.Views.HelperViews
             {
                 Logger.LogError(ex.Message, ex);
             }
+        }
+
+        // A download still running when the window goes is cancelled, and the client is released.
+        private void UpdatePanel_Closed(object sender, EventArgs e)
+        {
+            webClient?.CancelAsync();
+            webClient?.Dispose();
         }
 
         void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
