@@ -6,7 +6,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 {
     public enum CommonFileDialogResult { None = 0, Ok = 1, Cancel = 2 }
 
-    public abstract class CommonFileDialog
+    public abstract class CommonFileDialog : IDisposable
     {
         public static bool IsPlatformSupported => false;
 
@@ -15,6 +15,8 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public string FileName { get; }
 
         public CommonFileDialogResult ShowDialog() => throw new PlatformNotSupportedException("The shell file dialog is not available.");
+
+        public void Dispose() { }
     }
 
     public class CommonOpenFileDialog : CommonFileDialog

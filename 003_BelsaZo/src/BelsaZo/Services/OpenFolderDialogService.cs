@@ -15,7 +15,7 @@ namespace BelsaZo.Services
             {
                 // Starts in the default download folder; IsFolderPicker makes it return a folder
                 // instead of a file.
-                var cofd =
+                using var cofd =
                             new CommonOpenFileDialog() { IsFolderPicker = true, DefaultDirectory = Utils.GetDefaultDownloadPath() };
                 var result = cofd.ShowDialog();
                 if (result == CommonFileDialogResult.Ok)
@@ -25,7 +25,7 @@ namespace BelsaZo.Services
             }
             else
             {
-                var browserDialog = new FolderBrowserDialog();
+                using var browserDialog = new FolderBrowserDialog();
                 if (browserDialog.ShowDialog() == DialogResult.OK)
                 {
                     return browserDialog.SelectedPath;

@@ -97,8 +97,8 @@ namespace BelsaZo.ViewModel
             // caller.
             SimpleIoc.Default.Register(() => new FtpViewModel(SimpleIoc.Default.GetInstance<IFtpClientService>(), SimpleIoc.Default.GetInstance<IRalbeTecAccountService>(), SimpleIoc.Default.GetInstance<IConfigService>(), SimpleIoc.Default.GetInstance<IShowViewService>(FtpViewServiceToken), SimpleIoc.Default.GetInstance<IShowViewService>(RecipientViewServiceToken), SimpleIoc.Default.GetInstance<IShowViewService>(ServerFilesViewServiceToken), SimpleIoc.Default.GetInstance<IMessageBoxService>()));
             // The factory runs again for every new key used in UploadFilesView, and each run asks
-            // for another keyed FtpClientService, so every upload window also owns its FTP client.
-            SimpleIoc.Default.Register(() => new UploadFilesViewModel(SimpleIoc.Default.GetInstance<IOpenFileDialogService>(), SimpleIoc.Default.GetInstance<IFtpClientService>(Guid.NewGuid().ToString()), SimpleIoc.Default.GetInstance<IRalbeTecAccountService>(), SimpleIoc.Default.GetInstance<IConfigService>(), SimpleIoc.Default.GetInstance<IMessageBoxService>(), SimpleIoc.Default.GetInstance<IZipClientService>(), SimpleIoc.Default.GetInstance<IShowViewService>(SelectAccountViewServiceToken)));
+            // for another uncached FtpClientService, so every upload window also owns its FTP client.
+            SimpleIoc.Default.Register(() => new UploadFilesViewModel(SimpleIoc.Default.GetInstance<IOpenFileDialogService>(), SimpleIoc.Default.GetInstanceWithoutCaching<IFtpClientService>(Guid.NewGuid().ToString()), SimpleIoc.Default.GetInstance<IRalbeTecAccountService>(), SimpleIoc.Default.GetInstance<IConfigService>(), SimpleIoc.Default.GetInstance<IMessageBoxService>(), SimpleIoc.Default.GetInstance<IZipClientService>(), SimpleIoc.Default.GetInstance<IShowViewService>(SelectAccountViewServiceToken)));
         }
 
 
@@ -128,8 +128,8 @@ namespace BelsaZo.ViewModel
             {
                 // Each read of this property passes a new key, so every window bound to it gets
                 // its own UploadFilesViewModel and upload state; a plain GetInstance would hand
-                // back one shared instance.
-                return ServiceLocator.Current.GetInstance<UploadFilesViewModel>(Guid.NewGuid().ToString());
+                // back one shared instance. The container keeps no reference to it.
+                return SimpleIoc.Default.GetInstanceWithoutCaching<UploadFilesViewModel>(Guid.NewGuid().ToString());
             }
         }
 

@@ -971,6 +971,10 @@ namespace ValmeMex.ViewModel
                         else
                         {
                             IsValidating = false;
+                            foreach (var file in files)
+                            {
+                                file.IsUploading = false;
+                            }
                             var msg = "Invalid account: " + SelectedAccount.Email;
                             Logger.LogError(msg, new Exception(msg));
                             _messageService.ShowMessage(msg, "Upload", MessageBoxType.Error);
@@ -1016,7 +1020,13 @@ namespace ValmeMex.ViewModel
                             uploadedFiles = await _ftpClientService.UploadFilesAsync(files, ftp, zipPass, expiry, recipient, _cancellationToken.Token);
                         }
                         else
+                        {
                             IsValidating = false;
+                            foreach (var file in files)
+                            {
+                                file.IsUploading = false;
+                            }
+                        }
 
                     }
                     catch (Exception e)
@@ -1024,6 +1034,10 @@ namespace ValmeMex.ViewModel
                         IsValidating = false;
                         IsActive = false;
                         LockPostion = true;
+                        foreach (var file in files)
+                        {
+                            file.IsUploading = false;
+                        }
                         throw e;
                     }
                 }
@@ -1081,10 +1095,12 @@ namespace ValmeMex.ViewModel
             {
                 // Files is bound to the view, so changes are marshalled to the UI thread.
                 // CheckBeginInvokeOnUI may run the change later, so the list and the UI can
-                // briefly differ.
+                // briefly differ; the queued change works on its own copy of the entries, since
+                // files is cleared below.
+                var zippedFiles = files.ToList();
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    foreach (var file in files)
+                    foreach (var file in zippedFiles)
                     {
                         Files.Remove(file);
                     }
@@ -1134,7 +1150,7 @@ namespace ValmeMex.ViewModel
             Logger.LogInfo("ExecuteCancelUploadCommand");
             // Cancels any running transfer. The source is then discarded by the upload command and
             // recreated on the next use.
-            _cancellationToken.Cancel();
+            _cancellationToken?.Cancel();
             IsActive = false;
             IsControlsDisabled = false;
         }
@@ -1231,8 +1247,6 @@ namespace ValmeMex.ViewModel
                             LinkPosition = LinkPosition,
                             Action = ShareLinkAction.Remove
                         }, _token);
-                        IsValidating = false;
-                        ValidationText = "";
 
 
                     }
@@ -1245,6 +1259,11 @@ namespace ValmeMex.ViewModel
                     {
                         _messageService.ShowMessage(ex.Message, "Delete File", MessageBoxType.Error);
                         Logger.LogError("Delete file FAILED!", ex);
+                    }
+                    finally
+                    {
+                        IsValidating = false;
+                        ValidationText = "";
                     }
                 }
             }
@@ -1273,16 +1292,25 @@ namespace ValmeMex.ViewModel
         public async void ExecuteTestConnection()
         {
             IsActive = true;
-            var acc = Config.Accounts.Where(t => t.Name.Equals(SelectedAccount.Name)).FirstOrDefault();
-
-            await _ftpClientService.ConnectAsync(new Ftp()
+            try
             {
-                Email = acc.Email,
-                Password = acc.Password,
-                Port = acc.Port,
-                Server = acc.Server,
-                Protocol = acc.Protocol
-            });
+                var acc = Config.Accounts.Where(t => t.Name.Equals(SelectedAccount.Name)).FirstOrDefault()
+                          ?? throw new Exception("Invalid account: " + SelectedAccount.Name);
+
+                await _ftpClientService.ConnectAsync(new Ftp()
+                {
+                    Email = acc.Email,
+                    Password = acc.Password,
+                    Port = acc.Port,
+                    Server = acc.Server,
+                    Protocol = acc.Protocol
+                });
+            }
+            catch (Exception ex)
+            {
+                _messageService.ShowMessage(ex.Message, "Test Connection", MessageBoxType.Error);
+                Logger.LogError("Test connection FAILED!", ex);
+            }
             IsActive = false;
         }
 
@@ -1479,6 +1507,15 @@ namespace ValmeMex.ViewModel
                 var folders = Files.Where(t => t.IsDirectory).ToList();
                 if (folders.Count > 0)
                 {
+                    if (Config.IsFileDetectionRuleEnabled)
+                    {
+                        if (!ValidateFileAttachmentRules(FarViewAction.Attach, onlyDir: true))
+                        {
+                            Logger.LogInfo("User has selected cancel button. Cancel attach and return");
+                            return;
+                        }
+                    }
+
                     await PrepareZip(folders, update: false);
                     files.AddRange(folders);
                 }
@@ -1637,29 +1674,31 @@ namespace ValmeMex.ViewModel
         }
 
         /// <summary>
-        /// Temporary archives in the list are deleted on close whether or not the upload finished;
-        /// a failed delete is logged and does not block closing.
+        /// Temporary archives this dialog created in the list are deleted once the window is
+        /// allowed to close, whether or not the upload finished; the user's own zip files are
+        /// kept. A failed delete is logged and does not block closing.
         /// </summary>
         internal void OnWindowClosing(object sender, CancelEventArgs e)
         {
-            //Remove all zip left in temp
-            var toBeDeletedZips = Files.Where(_ => _.Ext == ".zip").ToList();
-            foreach (var item in toBeDeletedZips)
-            {
-                try
-                {
-                    File.Delete(item.Path);
-                }
-                catch (Exception ex)
-                {
-                    Logger.LogError(ex.Message, ex);
-                }
-            }
-
             // The window closes when nothing is running or the user agrees to cancel the upload;
             // otherwise closing is vetoed.
             if (InvokeCancellationAction() || IsActive == false)
             {
+                //Remove all zip left in temp
+                var zipFolder = Path.GetDirectoryName(Utils.GetZippedFileName());
+                var toBeDeletedZips = Files.Where(_ => _.Ext == ".zip" && Path.GetDirectoryName(_.Path) == zipFolder).ToList();
+                foreach (var item in toBeDeletedZips)
+                {
+                    try
+                    {
+                        File.Delete(item.Path);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.LogError(ex.Message, ex);
+                    }
+                }
+
                 if (!string.IsNullOrEmpty(_token))
                     UnregisterMessages();
                 MessengerHelper.BroadcastMessage(new WindowCloseMessage()
