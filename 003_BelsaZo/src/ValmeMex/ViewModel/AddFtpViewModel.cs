@@ -35,8 +35,8 @@ namespace ValmeMex.ViewModel
         private string _title;
         private string _message;
         /// <summary>
-        /// -1 marks "no existing entry"; it is only sent to the update call in edit mode, where it
-        /// is replaced by the edited entry's id.
+        /// -1 marks "no existing entry"; it is only used in edit mode, for the update call and the
+        /// broadcast id, where it is replaced by the edited entry's id.
         /// </summary>
         private int _id = -1;
         #endregion
@@ -282,8 +282,8 @@ namespace ValmeMex.ViewModel
         }
 
         /// <summary>
-        /// async void because it is a command handler; an exception thrown after an await is not
-        /// caught here.
+        /// async void because it is a command handler; an exception from the online call is logged
+        /// and the account is still saved locally, as for a null result.
         /// </summary>
         public async void ExecuteAddFtpAccount()
         {
@@ -302,29 +302,38 @@ namespace ValmeMex.ViewModel
                 Port = DefaultPort,
                 Server = Server,
                 Protocol = Protocol,
-                Title = Name
+                Title = Name,
+                Id = _action == AccountAction.Edit ? _id : 0
             };
 
-            // With sync off nothing is sent online and the account keeps its default id; it is
-            // still broadcast so the local list is updated.
-            if (configService.GetConfig().IsSyncEnabled)
+            // With sync off nothing is sent online and the account keeps its local id (the edited
+            // entry's id, or the default for a new one); it is still broadcast so the local list
+            // is updated.
+            try
             {
-                if (_action == AccountAction.Add)
+                if (configService.GetConfig().IsSyncEnabled)
                 {
-                    Message = "Adding account. Please wait...";
-                    var resFt = await _ralbetecAccountService.CreateFtpAccountAsync(ftpAcc, ralbeTecAccount.AccountCredentials, CancellationToken.None);
-                    // A null result from the service keeps the local id, so the broadcast goes out
-                    // even when the online call gave back nothing.
-                    if (resFt != null)
-                        ftpAcc.Id = resFt.Id;
+                    if (_action == AccountAction.Add)
+                    {
+                        Message = "Adding account. Please wait...";
+                        var resFt = await _ralbetecAccountService.CreateFtpAccountAsync(ftpAcc, ralbeTecAccount.AccountCredentials, CancellationToken.None);
+                        // A null result from the service keeps the local id, so the broadcast
+                        // goes out even when the online call gave back nothing.
+                        if (resFt != null)
+                            ftpAcc.Id = resFt.Id;
+                    }
+                    else if (_action == AccountAction.Edit)
+                    {
+                        Message = "Updating account. Please wait...";
+                        var resFt = await _ralbetecAccountService.UpdateFtpAccountAsync(_id, ftpAcc, ralbeTecAccount.AccountCredentials, CancellationToken.None);
+                        if (resFt != null)
+                            ftpAcc.Id = resFt.Id;
+                    }
                 }
-                else if (_action == AccountAction.Edit)
-                {
-                    Message = "Updating account. Please wait...";
-                    var resFt = await _ralbetecAccountService.UpdateFtpAccountAsync(_id, ftpAcc, ralbeTecAccount.AccountCredentials, CancellationToken.None);
-                    if (resFt != null)
-                        ftpAcc.Id = resFt.Id;
-                }
+            }
+            catch (System.Exception e)
+            {
+                RalbeTec.Core.Helpers.Logger.LogError("Saving account online FAILED!", e);
             }
 
             // The broadcast carries the mode, so a listener can tell an added entry from an

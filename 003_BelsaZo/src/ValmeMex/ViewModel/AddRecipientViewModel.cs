@@ -271,27 +271,35 @@ namespace ValmeMex.ViewModel
                 Server = SelectedServer.Server,
                 Protocol = SelectedServer.Protocol,
                 Title = Name,
-                SenderAccountId = SelectedServer.Id
+                SenderAccountId = SelectedServer.Id,
+                Id = _action == AccountAction.Edit ? _id : 0
             };
 
-            // With sync off the recipient keeps the default id of the new FtpAccount in the
-            // broadcast.
-            if (Config.IsSyncEnabled)
+            // With sync off, or when the online call fails, the recipient keeps its local id (the
+            // edited entry's id, or the default for a new one) in the broadcast.
+            try
             {
-                if (_action == AccountAction.Add)
+                if (Config.IsSyncEnabled)
                 {
-                    Message = "Adding account. Please wait...";
-                    var resFt = await _ralbetecAccountService.CreateFtpAccountAsync(ftpAcc, ralbeTecAccount.AccountCredentials, CancellationToken.None);
-                    if (resFt != null)
-                        ftpAcc.Id = resFt.Id;
+                    if (_action == AccountAction.Add)
+                    {
+                        Message = "Adding account. Please wait...";
+                        var resFt = await _ralbetecAccountService.CreateFtpAccountAsync(ftpAcc, ralbeTecAccount.AccountCredentials, CancellationToken.None);
+                        if (resFt != null)
+                            ftpAcc.Id = resFt.Id;
+                    }
+                    else if (_action == AccountAction.Edit)
+                    {
+                        Message = "Updating account. Please wait...";
+                        var resFt = await _ralbetecAccountService.UpdateFtpAccountAsync(_id, ftpAcc, ralbeTecAccount.AccountCredentials, CancellationToken.None);
+                        if (resFt != null)
+                            ftpAcc.Id = resFt.Id;
+                    }
                 }
-                else if (_action == AccountAction.Edit)
-                {
-                    Message = "Updating account. Please wait...";
-                    var resFt = await _ralbetecAccountService.UpdateFtpAccountAsync(_id, ftpAcc, ralbeTecAccount.AccountCredentials, CancellationToken.None);
-                    if (resFt != null)
-                        ftpAcc.Id = resFt.Id;
-                }
+            }
+            catch (System.Exception e)
+            {
+                RalbeTec.Core.Helpers.Logger.LogError("Saving recipient online FAILED!", e);
             }
 
             // The broadcast is built from the current fields, so it has to happen before they are
@@ -329,23 +337,30 @@ namespace ValmeMex.ViewModel
 
         #region Commands
         /// <summary>
-        /// Unlike the FTP dialog there is no try/catch here, so a failing connect escapes this
-        /// async void handler.
+        /// As in the FTP dialog, any exception from the connect call is logged and shown as an
+        /// unsuccessful connection.
         /// </summary>
         public async void ExecuteTestConnection()
         {
             IsActive = true;
             ConnectionText = "";
             Message = "Validating connection...";
-
-            var isConnected = await _ftpClientService.ConnectAsync(new RalbeTec.Core.Model.Settings.Ftp()
+            var isConnected = false;
+            try
             {
-                Email = UserName,
-                Password = Password,
-                Port = SelectedServer.Port,
-                Server = SelectedServer.Server,
-                Protocol = SelectedServer.Protocol
-            });
+                isConnected = await _ftpClientService.ConnectAsync(new RalbeTec.Core.Model.Settings.Ftp()
+                {
+                    Email = UserName,
+                    Password = Password,
+                    Port = SelectedServer.Port,
+                    Server = SelectedServer.Server,
+                    Protocol = SelectedServer.Protocol
+                });
+            }
+            catch (System.Exception e)
+            {
+                RalbeTec.Core.Helpers.Logger.LogError("Connection FAILED!", e);
+            }
 
             IsActive = false;
             if (isConnected)

@@ -103,8 +103,8 @@ namespace ValmeMex.ViewModel
         {
             Logger.LogInfo("InitSchedulars");
             Config config = _configService.GetConfig();
-            // Signing out stops and drops the existing scheduler. Signing in always creates a new
-            // one without stopping any earlier instance.
+            // Signing out stops and drops the existing scheduler. Signing in stops any earlier
+            // instance and creates a new one.
             if (IsSignedIn == false)
             {
                 _scheduler?.Stop();
@@ -112,6 +112,7 @@ namespace ValmeMex.ViewModel
             }
             else
             {
+                _scheduler?.Stop();
                 _scheduler = new Scheduler();
                 _scheduler.Start();
             }

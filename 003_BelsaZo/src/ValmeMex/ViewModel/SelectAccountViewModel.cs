@@ -111,19 +111,19 @@ namespace ValmeMex.ViewModel
                     _name = obj.CurrentAccount.Name;
                     Title = "Select Recipient";
                     Accounts.AddRange(_configService.GetConfig().Recipients?.Where(t => t.ReferencedHostName.Equals(obj.CurrentAccount.Name))
-                        .Cast<BaseAccount>().ToList());
+                        .Cast<BaseAccount>().ToList() ?? new List<BaseAccount>());
                     SelectedAccount = obj.RecipientAccount;
                 }
                 else
                 {
-                    Accounts.AddRange(_configService.GetConfig().Accounts?.Cast<BaseAccount>().ToList());
+                    Accounts.AddRange(_configService.GetConfig().Accounts?.Cast<BaseAccount>().ToList() ?? new List<BaseAccount>());
                     SelectedAccount = obj.CurrentAccount;
                 }
             }
             else if (obj.Cloud == CloudType.Ralbetec)
             {
                 // Disabled RalbeTec accounts are never offered.
-                Accounts.AddRange(_configService.GetConfig().RalbeTecAccounts?.Where(t => t.IsDisabled == false).Cast<BaseAccount>().ToList());
+                Accounts.AddRange(_configService.GetConfig().RalbeTecAccounts?.Where(t => t.IsDisabled == false).Cast<BaseAccount>().ToList() ?? new List<BaseAccount>());
                 SelectedAccount = obj.CurrentAccount;
             }
         }

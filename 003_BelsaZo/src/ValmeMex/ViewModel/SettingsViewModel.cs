@@ -113,10 +113,10 @@ namespace ValmeMex.ViewModel
                 IConfigService configService = SimpleIoc.Default.GetInstance<IConfigService>();
                 var config = configService.GetConfig();
                 IRalbeTecAccountService ralbeTecAccountService = SimpleIoc.Default.GetInstance<IRalbeTecAccountService>();
-                // The cached links are cleared before the await, so if the fetch throws the list
-                // stays empty rather than keeping stale entries.
-                config.RalbetecLinks.Clear();
+                // The cached links are replaced only after the fetch returns, so a failed fetch keeps
+                // them, and overlapping fetches cannot both add after one clear.
                 List<UploadedFileInfo> links = await ralbeTecAccountService.GetLinksAsync(config.RalbeTecAccount.AccountCredentials);
+                config.RalbetecLinks.Clear();
                 config.RalbetecLinks.AddRange(links);
                 // The links tab may have been filled before the fetch came back.
                 MessengerHelper.BroadcastMessage(new UpdateSendlixMessage());

@@ -312,9 +312,8 @@ namespace ValmeMex.ViewModel.Settings
             var password = _messageBoxService.Prompt($"This will permanently delete ALL files and folders from '{acc.Name}' account. For confrimation, enter the account password and press 'OK'.");
             if (!string.IsNullOrEmpty(password))
             {
-                // The entered password is written onto the stored account object and used for the
-                // connection.
-                acc.Password = password;
+                // The entered password is used only for the connection; the stored account keeps
+                // its own password.
                 IsActive = true;
                 _cancellationToken = new CancellationTokenSource();
                 try 
@@ -324,7 +323,7 @@ namespace ValmeMex.ViewModel.Settings
                     await Task.Run(async () =>
                     {
 
-                        var res = await _ftpClientService.ConnectAsync(acc);
+                        var res = await _ftpClientService.ConnectAsync(new Ftp() { Email = acc.Email, Password = password, Port = acc.Port, Server = acc.Server, Protocol = acc.Protocol });
                         if (res)
                         {
                             await _ftpClientService.DeleteAllAsync(_cancellationToken.Token);

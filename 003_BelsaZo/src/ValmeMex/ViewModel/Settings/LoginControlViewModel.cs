@@ -88,7 +88,7 @@ namespace ValmeMex.ViewModel.Settings
 
         public bool CanExecute()
         {
-            if (!string.IsNullOrEmpty(UserName) && !string.IsNullOrEmpty(Password))
+            if (!IsActive && !string.IsNullOrEmpty(UserName) && !string.IsNullOrEmpty(Password))
                 return true;
 
 
@@ -99,7 +99,7 @@ namespace ValmeMex.ViewModel.Settings
         public bool IsActive
         {
             get { return _isActive; }
-            set { _isActive = value; RaisePropertyChanged(() => IsActive); }
+            set { _isActive = value; RaisePropertyChanged(() => IsActive); SignInCommand.RaiseCanExecuteChanged(); }
         }
 
         public async void ExecuteSignIn()

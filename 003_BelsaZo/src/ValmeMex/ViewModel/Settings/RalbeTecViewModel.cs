@@ -174,9 +174,12 @@ namespace ValmeMex.ViewModel.Settings
 		{
 			if (obj.Action == AccountAction.Edit)
 			{
-				// Update
-				var index = _ralbeTecAccounts.IndexOf(SelectedAccount);
-				_ralbeTecAccounts[index] = obj.Account;
+				// Update: the entry is found by AccountId in both the shown list and the config list,
+				// so no selection is needed.
+				var index = _ralbeTecAccounts.FindIndex(t => t.AccountId == obj.Account.AccountId);
+				if (index >= 0) _ralbeTecAccounts[index] = obj.Account;
+				var configIndex = Config.RalbeTecAccounts.FindIndex(t => t.AccountId == obj.Account.AccountId);
+				if (configIndex >= 0) Config.RalbeTecAccounts[configIndex] = obj.Account;
 				SelectedAccount = null;
 			}
 			else
@@ -245,11 +248,14 @@ namespace ValmeMex.ViewModel.Settings
                             {
                                 // The second verification signs in with the stored password, not
                                 // the prompt input, so the refreshed Quota and Usage come from the
-                                // saved credentials. loginAccount is used without a null check
-                                // here.
+                                // saved credentials. If it yields null, Quota and Usage are left
+                                // as they were and the links are still removed below.
                                 loginAccount = await _ralbeTecAccountService.VerifyAccountAsync(acc.Email, acc.Password, true);
-                                acc.Quota = loginAccount.Quota;
-                                acc.Usage = loginAccount.Usage;
+                                if (loginAccount != null)
+                                {
+                                    acc.Quota = loginAccount.Quota;
+                                    acc.Usage = loginAccount.Usage;
+                                }
                                 // Reading UsagePercent only forces its getter to run after Quota
                                 // and Usage change; the result is thrown away.
                                 _ = acc.UsagePercent;
@@ -346,14 +352,15 @@ namespace ValmeMex.ViewModel.Settings
                         {
                             // The local entry is found by AccountId, not by reference, so a copy
                             // passed from the view still matches. The same instance is then
-                            // removed from Config.RalbeTecAccounts.
+                            // removed from Config.RalbeTecAccounts. The bound list is changed on
+                            // the UI dispatcher, where the view reads it.
                             var item = _ralbeTecAccounts.Where(t => t.AccountId == acc.AccountId).FirstOrDefault();
                             if (item != null)
                             {
-                                _ralbeTecAccounts.Remove(item);
                                 Config.RalbeTecAccounts.Remove(item);
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
+                                    _ralbeTecAccounts.Remove(item);
                                     AccountsCollectionView.Refresh();
                                 });
                             }
