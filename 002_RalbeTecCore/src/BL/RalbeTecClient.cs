@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RalbeTec.Core.DTO;
 using RalbeTec.Core.Exceptions;
-using RalbeTec.Core.Extensions;
 using RalbeTec.Core.Helpers;
 using RalbeTec.Core.Model;
 using RalbeTec.Core.Model.Settings;
@@ -121,10 +120,8 @@ namespace RalbeTec.Core.BL
         {
             try
             {
-
                 using (HttpResponseMessage response = await SendAsync(HttpMethod.Put, url, body, oAuthToken, oAuthSecret, token))
                 {
-
                     return await GetResponse<T>(response);
                 }
             }
@@ -168,7 +165,6 @@ namespace RalbeTec.Core.BL
         {
             try
             {
-
                 using (HttpResponseMessage response = await SendAsync(HttpMethod.Delete, url, body, oAuthToken, oAuthSecret, token))
                 {
                     return await GetResponse<T>(response);
