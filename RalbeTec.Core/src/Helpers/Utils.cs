@@ -19,11 +19,10 @@ namespace RalbeTec.Core.Helpers
             try
             {
                 Assembly assembly = Assembly.GetExecutingAssembly();
-                var exe = assembly.Location;
                 // CodeBase is a file URI, so LocalPath turns it into a plain Windows path before
                 // taking the directory.
                 var uri = new Uri(assembly.CodeBase);
-                return Path.GetDirectoryName(uri.LocalPath.ToString());
+                return Path.GetDirectoryName(uri.LocalPath);
             }
             catch (Exception)
             {
