@@ -46,11 +46,11 @@ namespace BelsaZo.Helpers
                 // text-and-link form.
                 if (!string.IsNullOrEmpty(imagePath) && File.Exists(imagePath))
                 {
-                    tableString = string.Format(td, imagePropertyId, "Files are uploaded on FTP server. You can use below link to download uploaded files from FTP server", ftpLink);
+                    tableString = string.Format(td, imagePropertyId, Constant.UPLOAD_TEXT, ftpLink);
                 }
                 else
                 {
-                    tableString = string.Format(td, "Files are uploaded on FTP server. You can use below link to download uploaded files from FTP server", ftpLink);
+                    tableString = string.Format(td, Constant.UPLOAD_TEXT, ftpLink);
                 }
             }
             else
@@ -58,11 +58,11 @@ namespace BelsaZo.Helpers
                 // With no table in the template, the whole template becomes the format string.
                 if (!string.IsNullOrEmpty(imagePath) && File.Exists(imagePath))
                 {
-                    tableString = string.Format(defaultHtml, imagePropertyId, "Files are uploaded on FTP server. You can use below link to download uploaded files from FTP server", ftpLink);
+                    tableString = string.Format(defaultHtml, imagePropertyId, Constant.UPLOAD_TEXT, ftpLink);
                 }
                 else
                 {
-                    tableString = string.Format(defaultHtml, "Files are uploaded on FTP server. You can use below link to download uploaded files from FTP server", ftpLink);
+                    tableString = string.Format(defaultHtml, Constant.UPLOAD_TEXT, ftpLink);
                 }
             }
 

@@ -192,7 +192,7 @@ namespace ValmeMex.ViewModel
             PasswordChangedCommand = new RelayCommand<object>(ExecutePasswordChange);
             // Listens only on the "AddFtpAccountToken" channel; a null message resets to add mode,
             // a non-null one loads that entry for editing.
-            Messenger.Default.Register<FtpAccountMessage>(this, "AddFtpAccountToken", OnFtpAccountMessageReceived);
+            Messenger.Default.Register<FtpAccountMessage>(this, Tokens.ADD_FTP_ACCOUNT_TOKEN, OnFtpAccountMessageReceived);
             // 21 is the default port filled in for a new entry; the reset branches use the same
             // value.
             DefaultPort = 21;

@@ -175,7 +175,7 @@ namespace ValmeMex.ViewModel
             AddRecipientAccountCommand = new RelayCommand(ExecuteAddRecipientAccount, CanExecute);
             TestConnectionCommand = new RelayCommand(ExecuteTestConnection, CanExecute);
             PasswordChangedCommand = new RelayCommand<object>(ExecutePasswordChange);
-            Messenger.Default.Register<RecipientAccountMessage>(this, "AddRecipientAccountToken", OnRecipientAccountMessageReceived);
+            Messenger.Default.Register<RecipientAccountMessage>(this, Tokens.ADD_RECIPIENT_ACCOUNT_TOKEN, OnRecipientAccountMessageReceived);
         }
 
         #endregion

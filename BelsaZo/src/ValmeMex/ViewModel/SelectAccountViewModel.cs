@@ -148,7 +148,7 @@ namespace ValmeMex.ViewModel
             {
                 CurrentAccount = SelectedAccount,
                 AccountType = _accountType
-            }, "UploadFilesViewToken");
+            }, Tokens.UPLOAD_FILES_VIEW_TOKEN);
 
         }
 
@@ -259,7 +259,7 @@ namespace ValmeMex.ViewModel
         public void ExecuteCommand()
         {
             // An empty message means cancel, with no account and the default AccountType.
-            MessengerHelper.BroadcastMessage(new SelectAccountMessage(), "UploadFilesViewToken");
+            MessengerHelper.BroadcastMessage(new SelectAccountMessage(), Tokens.UPLOAD_FILES_VIEW_TOKEN);
         }
 
     }

@@ -65,13 +65,13 @@ namespace ValmeMex.ViewModel
             MessengerHelper.BroadcastMessage(new RecipientsListMessage
             {
                 SelectedRecipient = SelectedRecipient
-            }, "ServerFilesViewToken");
+            }, Tokens.SERVER_FILES_VIEW_TOKEN);
         }
         public RelayCommand CancelCommand { get; private set; }
         public void ExecuteCommand()
         {
             // Cancel replies with an empty message, the same shape as OK with no recipient chosen.
-            MessengerHelper.BroadcastMessage(new RecipientsListMessage(), "ServerFilesViewToken");
+            MessengerHelper.BroadcastMessage(new RecipientsListMessage(), Tokens.SERVER_FILES_VIEW_TOKEN);
         }
     }
 }

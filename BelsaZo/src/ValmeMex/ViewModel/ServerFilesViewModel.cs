@@ -208,8 +208,8 @@ namespace ValmeMex.ViewModel
             Messenger.Default.Register<AccountServerMessage>(this, OnAccountServerMessageReceived);
             // Recipient and expiry replies are only received under these tokens, which keeps
             // replies meant for other screens away from this one.
-            Messenger.Default.Register<RecipientsListMessage>(this, "ServerFilesViewToken", OnSelectedRecipientMessageReceived);
-            Messenger.Default.Register<ExpiryDateMessage>(this, "ServerExpiryToken", OnExpiryDateMessageReceived);
+            Messenger.Default.Register<RecipientsListMessage>(this, Tokens.SERVER_FILES_VIEW_TOKEN, OnSelectedRecipientMessageReceived);
+            Messenger.Default.Register<ExpiryDateMessage>(this, Tokens.SERVER_EXPIRY_TOKEN, OnExpiryDateMessageReceived);
         }
 
         /// <summary>

@@ -665,14 +665,14 @@ namespace ValmeMex.ViewModel
             Logger.LogInfo("UploadFileToken");
             _token = token;
             Messenger.Default.Register<ViewLoadMessage>(this, _token, OnViewLoadMessageReceived);
-            Messenger.Default.Register<SelectAccountMessage>(this, "UploadFilesViewToken",
+            Messenger.Default.Register<SelectAccountMessage>(this, Tokens.UPLOAD_FILES_VIEW_TOKEN,
                 OnSelectedAccountMessageReceived);
         }
 
         private void UnregisterMessages()
         {
             Messenger.Default.Unregister<ViewLoadMessage>(this, _token, OnViewLoadMessageReceived);
-            Messenger.Default.Unregister<SelectAccountMessage>(this, "UploadFilesViewToken",
+            Messenger.Default.Unregister<SelectAccountMessage>(this, Tokens.UPLOAD_FILES_VIEW_TOKEN,
                 OnSelectedAccountMessageReceived);
         }
 

@@ -115,7 +115,7 @@ namespace BelsaZo.ViewModel.Accounts
             _messageBoxService = messageBoxService;
             AddAccountCommand = new RelayCommand(ExecuteAddAccount, CanExecute);
             PasswordChangedCommand = new RelayCommand<object>(ExecutePasswordChange);
-            Messenger.Default.Register<RalbeTecAccountMessage>(this, "AddRalbeTecAccountToken", OnRalbeTecAccountMessageReceived);
+            Messenger.Default.Register<RalbeTecAccountMessage>(this, Tokens.ADD_RALBETEC_ACCOUNT_TOKEN, OnRalbeTecAccountMessageReceived);
             ResetFields();
         }
 

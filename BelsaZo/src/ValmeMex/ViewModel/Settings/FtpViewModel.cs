@@ -188,7 +188,7 @@ namespace ValmeMex.ViewModel.Settings
         public void ExecuteAddFtpAccount()
         {
             InvalidateControls();
-            MessengerHelper.BroadcastMessage(default(FtpAccountMessage), "AddFtpAccountToken");
+            MessengerHelper.BroadcastMessage(default(FtpAccountMessage), Tokens.ADD_FTP_ACCOUNT_TOKEN);
             _ftpViewService.ShowDialog();
         }
 
@@ -200,7 +200,7 @@ namespace ValmeMex.ViewModel.Settings
         public void ExecuteAddRecipientAccount()
         {
             InvalidateControls();
-            MessengerHelper.BroadcastMessage(default(RecipientAccountMessage), "AddRecipientAccountToken");
+            MessengerHelper.BroadcastMessage(default(RecipientAccountMessage), Tokens.ADD_RECIPIENT_ACCOUNT_TOKEN);
             _recipientViewService.ShowDialog();
         }
 
@@ -270,13 +270,13 @@ namespace ValmeMex.ViewModel.Settings
             if (account is Ftp)
             {
                 SelectedFtpAccount = (Ftp)account;
-                MessengerHelper.BroadcastMessage(new FtpAccountMessage() { Ftp = (Ftp)account }, "AddFtpAccountToken");
+                MessengerHelper.BroadcastMessage(new FtpAccountMessage() { Ftp = (Ftp)account }, Tokens.ADD_FTP_ACCOUNT_TOKEN);
                 _ftpViewService.ShowDialog();
             }
             else
             {
                 SelectedRecipientAccount = (FtpRecipient)account;
-                MessengerHelper.BroadcastMessage(new RecipientAccountMessage() { Recipient = (FtpRecipient)account }, "AddRecipientAccountToken");
+                MessengerHelper.BroadcastMessage(new RecipientAccountMessage() { Recipient = (FtpRecipient)account }, Tokens.ADD_RECIPIENT_ACCOUNT_TOKEN);
                 _recipientViewService.ShowDialog();
             }
         }

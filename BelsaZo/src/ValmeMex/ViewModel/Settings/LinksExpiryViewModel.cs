@@ -127,7 +127,7 @@ namespace ValmeMex.ViewModel.Settings
             {
                 // Listeners on the "ServerExpiryToken" channel get this message; the null-token
                 // broadcast below is for the other flow.
-                MessengerHelper.BroadcastMessage(new ExpiryDateMessage() { Expiry = ExpiryDate }, "ServerExpiryToken");
+                MessengerHelper.BroadcastMessage(new ExpiryDateMessage() { Expiry = ExpiryDate }, Tokens.SERVER_EXPIRY_TOKEN);
 
             }
             else
@@ -152,7 +152,7 @@ namespace ValmeMex.ViewModel.Settings
             if (isForFileRepo)
             {
                 // A null Expiry tells the listener that the user skipped or cancelled.
-                MessengerHelper.BroadcastMessage(new ExpiryDateMessage() { Expiry = null }, "ServerExpiryToken");
+                MessengerHelper.BroadcastMessage(new ExpiryDateMessage() { Expiry = null }, Tokens.SERVER_EXPIRY_TOKEN);
 
             }
             else

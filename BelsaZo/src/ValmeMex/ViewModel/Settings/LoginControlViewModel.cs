@@ -123,7 +123,7 @@ namespace ValmeMex.ViewModel.Settings
                             Email = UserName,
                             Password = Password,
                             IsVerified = result != null
-                        }, "RalbetecViewToken");
+                        }, Tokens.RALBETEC_VIEW_TOKEN);
                     Password = "";
                     UserName = "";
                     _passwordBox.Clear();

@@ -113,7 +113,7 @@ namespace ValmeMex.ViewModel.Settings
 			
             Messenger.Default.Register<RalbeTecAccountMessage>(this, OnRalbetecAccountMessageReceived);
             // The token restricts this handler to validation results meant for this view.
-            Messenger.Default.Register<ValidateAccountMessage>(this, "RalbetecViewToken", OnValidateAccountMessageReceived);
+            Messenger.Default.Register<ValidateAccountMessage>(this, Tokens.RALBETEC_VIEW_TOKEN, OnValidateAccountMessageReceived);
             Messenger.Default.Register<UserLoginMessage>(this, OnUserLoginMessageReceived);
 
             Message = "";
@@ -210,7 +210,7 @@ namespace ValmeMex.ViewModel.Settings
 		{
 			// A null message on this token tells the add view to start empty for a new account,
 			// not an edit.
-			MessengerHelper.BroadcastMessage(null as RalbeTecAccountMessage, "AddRalbeTecAccountToken");
+			MessengerHelper.BroadcastMessage(null as RalbeTecAccountMessage, Tokens.ADD_RALBETEC_ACCOUNT_TOKEN);
 			_addRalbeTecAccountViewService.ShowDialog();
 		}
 
