@@ -1,4 +1,4 @@
-// The VSTO plumbing Visual Studio generates for an Outlook add-in, in its plainest form: the
+// The VSTO plumbing Visual Studio generates for an Outlook add-in: the
 // runtime creates ThisAddIn with its factory, Initialize fills Application and Globals, and
 // FinishInitialization starts the add-in: InternalStartup hooks Startup and Shutdown, OnStartup raises Startup.
 namespace BelsaZo
