@@ -36,7 +36,6 @@ namespace BelsaZo
 
         public void Ribbon_Load(Office.IRibbonUI ribbonUI)
         {
-            ribbon = ribbonUI;
             // Kept globally so other code can invalidate the ribbon and make Outlook query the
             // label and enabled callbacks again.
             UserInterface.MainRibbon = ribbon = ribbonUI;

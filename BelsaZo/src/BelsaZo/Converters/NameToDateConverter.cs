@@ -16,7 +16,7 @@ namespace BelsaZo.Converters
                 return name;
 
             //check if name is a date
-            if (DateTime.TryParseExact(name, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
+            if (DateTime.TryParseExact(name, "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
                 return selectedDate.Value.ToString("yyyy-MM-dd");
 
             // Otherwise shows a 12-hour en-US time, e.g. 2024-03-14 05:07:00 PM.

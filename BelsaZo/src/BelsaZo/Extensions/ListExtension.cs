@@ -16,12 +16,12 @@ namespace BelsaZo.Extensions
         /// </summary>
         public static List<UploadedFileInfo> ToLinks(this List<UploadedFileInfoModel> infos)
         {
-            List<UploadedFileInfo> link = new List<UploadedFileInfo>();
+            List<UploadedFileInfo> links = new List<UploadedFileInfo>();
             foreach (var item in infos)
             {
-                link.Add(item.ToUploadedFileInfo());
+                links.Add(item.ToUploadedFileInfo());
             }
-            return link;
+            return links;
         }
 
         /// <summary>

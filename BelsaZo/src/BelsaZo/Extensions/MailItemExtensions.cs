@@ -239,12 +239,11 @@ namespace BelsaZo.Extensions
             object missing = System.Reflection.Missing.Value;
             object collapseEnd = Word.WdCollapseDirection.wdCollapseEnd;
 
-            var par = range.Paragraphs.Add();
-            range = par.Range;
+            range = range.Paragraphs.Add().Range;
 
             // Start of the first link paragraph, kept so the bullet format covers every link line
             // once the loop has moved range forward.
-            object style = range.Start;
+            object linksStart = range.Start;
 
             foreach (UploadedFileInfo link in links)
             {
@@ -264,21 +263,21 @@ namespace BelsaZo.Extensions
             }
             object end = range.End;
 
-            Word.Range linksRange = document.Range(ref style, ref end);
+            Word.Range linksRange = document.Range(ref linksStart, ref end);
             linksRange.ListFormat.ApplyBulletDefault(ref missing);
 
             if (hasExpiry)
             {
-                var par4 = range.Paragraphs.Add();
+                var expiryParagraph = range.Paragraphs.Add();
                 // Fixed en-US "g" format so the text reads the same on every machine, e.g.
                 // 3/14/2024 5:07 PM.
                 string expiryInfo = "Expiry: " + links[0].Expiry.Value.ToString("g", System.Globalization.CultureInfo.CreateSpecificCulture("en-US"));
-                par4.Range.InsertBefore(expiryInfo);
+                expiryParagraph.Range.InsertBefore(expiryInfo);
 
-                object expiryItalicBoldStartCharacter = par4.Range.Start;
+                object expiryItalicBoldStartCharacter = expiryParagraph.Range.Start;
                 // Covers only the label before the colon, e.g. "Expiry" is 6 characters, so only
                 // that word is bold italic.
-                object expiryItalicBoldEndCharacter = par4.Range.Start + expiryInfo.IndexOf(":");
+                object expiryItalicBoldEndCharacter = expiryParagraph.Range.Start + expiryInfo.IndexOf(":");
 
                 Word.Range expiryItalicBoldRange =
                                     document.Range(ref expiryItalicBoldStartCharacter, ref expiryItalicBoldEndCharacter);
@@ -286,54 +285,54 @@ namespace BelsaZo.Extensions
                 expiryItalicBoldRange.Font.Italic = 1;
 
                 // 36 points indents the detail lines to sit under the bulleted links.
-                par4.Range.ParagraphFormat.LeftIndent = 36;
+                expiryParagraph.Range.ParagraphFormat.LeftIndent = 36;
             }
 
             if (hasFtp)
             {
-                var par0 = range.Paragraphs.Add();
+                var ftpEmailParagraph = range.Paragraphs.Add();
                 string ftpEmail = "Email: " + links[0].Recipient.Email;
-                par0.Range.InsertBefore(ftpEmail);
+                ftpEmailParagraph.Range.InsertBefore(ftpEmail);
 
-                object ftpItalicBoldStartCharacter0 = par0.Range.Start;
-                object ftpItalicBoldEndCharacter0 = par0.Range.Start + ftpEmail.IndexOf(":");
+                object ftpEmailItalicBoldStartCharacter = ftpEmailParagraph.Range.Start;
+                object ftpEmailItalicBoldEndCharacter = ftpEmailParagraph.Range.Start + ftpEmail.IndexOf(":");
 
-                Word.Range ftpItalicBoldRange0 = document.Range(ref ftpItalicBoldStartCharacter0, ref ftpItalicBoldEndCharacter0);
-                ftpItalicBoldRange0.Bold = 1;
-                ftpItalicBoldRange0.Font.Italic = 1;
-                par0.Range.ParagraphFormat.LeftIndent = 36;
+                Word.Range ftpEmailItalicBoldRange = document.Range(ref ftpEmailItalicBoldStartCharacter, ref ftpEmailItalicBoldEndCharacter);
+                ftpEmailItalicBoldRange.Bold = 1;
+                ftpEmailItalicBoldRange.Font.Italic = 1;
+                ftpEmailParagraph.Range.ParagraphFormat.LeftIndent = 36;
 
-                var par1 = range.Paragraphs.Add();
+                var ftpPasswordParagraph = range.Paragraphs.Add();
                 string ftpPassword = "Password: " + links[0].Recipient.Password;
-                par1.Range.InsertBefore(ftpPassword);
+                ftpPasswordParagraph.Range.InsertBefore(ftpPassword);
 
-                object ftpItalicBoldStartCharacter1 = par1.Range.Start;
-                object ftpItalicBoldEndCharacter1 = par1.Range.Start + ftpPassword.IndexOf(":");
+                object ftpPasswordItalicBoldStartCharacter = ftpPasswordParagraph.Range.Start;
+                object ftpPasswordItalicBoldEndCharacter = ftpPasswordParagraph.Range.Start + ftpPassword.IndexOf(":");
 
-                Word.Range ftpItalicBoldRange1 =
-                                    document.Range(ref ftpItalicBoldStartCharacter1, ref ftpItalicBoldEndCharacter1);
-                ftpItalicBoldRange1.Bold = 1;
-                ftpItalicBoldRange1.Font.Italic = 1;
-                par1.Range.ParagraphFormat.LeftIndent = 36;
+                Word.Range ftpPasswordItalicBoldRange =
+                                    document.Range(ref ftpPasswordItalicBoldStartCharacter, ref ftpPasswordItalicBoldEndCharacter);
+                ftpPasswordItalicBoldRange.Bold = 1;
+                ftpPasswordItalicBoldRange.Font.Italic = 1;
+                ftpPasswordParagraph.Range.ParagraphFormat.LeftIndent = 36;
             }
 
             if (hasPassword)
             {
-                var par2 = range.Paragraphs.Add();
+                var passwordParagraph = range.Paragraphs.Add();
                 string passwordInfo = "Zip Password: " + links[0].ZipPassword;
-                par2.Range.InsertBefore(passwordInfo);
+                passwordParagraph.Range.InsertBefore(passwordInfo);
 
-                object passwordItalicBoldStartCharacter = par2.Range.Start;
-                object passwordItalicBoldEndCharacter = par2.Range.Start + passwordInfo.IndexOf(":");
+                object passwordItalicBoldStartCharacter = passwordParagraph.Range.Start;
+                object passwordItalicBoldEndCharacter = passwordParagraph.Range.Start + passwordInfo.IndexOf(":");
 
                 Word.Range passwordItalicBoldRange = document.Range(ref passwordItalicBoldStartCharacter, ref passwordItalicBoldEndCharacter);
                 passwordItalicBoldRange.Bold = 1;
                 passwordItalicBoldRange.Font.Italic = 1;
-                par2.Range.ParagraphFormat.LeftIndent = 36;
+                passwordParagraph.Range.ParagraphFormat.LeftIndent = 36;
             }
 
-            var par3 = range.Paragraphs.Add();
-            par3.Range.InsertBefore("__________________________________________________________\n");
+            var separatorParagraph = range.Paragraphs.Add();
+            separatorParagraph.Range.InsertBefore("__________________________________________________________\n");
         }
     }
 }

@@ -28,10 +28,10 @@ namespace BelsaZo.Helpers
                         updateWindow.Closed += Update_Closed;
 
 
-                        dynamic xy = Globals.ThisAddIn.Application.ActiveWindow();
-                        var windowHandle = new OfficeWin32Window(xy).Handle; // wraps the handle
-                        var wih = new WindowInteropHelper(updateWindow);
-                        wih.Owner = windowHandle;
+                        dynamic activeWindow = Globals.ThisAddIn.Application.ActiveWindow();
+                        var windowHandle = new OfficeWin32Window(activeWindow).Handle; // wraps the handle
+                        var interop = new WindowInteropHelper(updateWindow);
+                        interop.Owner = windowHandle;
                         updateWindow.ShowDialog();
 
                     });

@@ -43,7 +43,6 @@ namespace BelsaZo.Helpers
             var ralbeTecClientService = SimpleIoc.Default.GetInstance<IRalbeTecAccountService>();
             bool isConfigChanged = false;
     
-            NotificationHelper notificationHelper = new NotificationHelper();
             foreach (var fileInfo in config.RalbetecLinks)
             {
                 if (fileInfo.Host != HostType.RalbeTec) continue;

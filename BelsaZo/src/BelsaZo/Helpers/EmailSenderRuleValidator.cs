@@ -72,8 +72,7 @@ namespace BelsaZo.Helpers
 
                     if (invalids.Count > 0)
                     {
-                        Tuple<EmailSenderRule, List<string>> objra = new Tuple<EmailSenderRule, List<string>>(emailSenderRule, invalids);
-                        nonValidatedList.Add(objra);
+                        nonValidatedList.Add(new Tuple<EmailSenderRule, List<string>>(emailSenderRule, invalids));
                     }
 
                 }

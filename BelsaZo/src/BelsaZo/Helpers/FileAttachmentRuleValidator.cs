@@ -47,14 +47,14 @@ namespace BelsaZo.Helpers
                         ValidatePrefixOperator(files, fileDetectionRule, ref rFiles, ref isPrefSuf);
                         if (isPrefSuf)
                         {
-                            var recipientForDirectory = GetMissingRecipientsList(recipients, fileDetectionRule);
-                            if (recipientForDirectory.Count > 0)
+                            var missingRecipients = GetMissingRecipientsList(recipients, fileDetectionRule);
+                            if (missingRecipients.Count > 0)
                             {
                                 // Only file names are kept for display, so full paths are not
                                 // shown in the dialog.
                                 var fileNameList = rFiles.Select(t => Path.GetFileName(t)).ToList();
                                 var valuePair = new Tuple<FileDetectionInfo, List<string>, List<string>>(fileDetectionRule,
-                                    fileNameList, recipientForDirectory);
+                                    fileNameList, missingRecipients);
                                 nonValidatedList.Add(valuePair);
                             }
                         }
@@ -76,12 +76,12 @@ namespace BelsaZo.Helpers
                     // For OR, a folder match or a name match is enough to check recipients.
                     if (isDir || isPrefSuf)
                     {
-                        var recipientForDirectory = GetMissingRecipientsList(recipients, fileDetectionRule);
-                        if (recipientForDirectory.Count > 0)
+                        var missingRecipients = GetMissingRecipientsList(recipients, fileDetectionRule);
+                        if (missingRecipients.Count > 0)
                         {
                             var fileNameList = rFiles.Select(t => Path.GetFileName(t)).ToList();
                             var valuePair = new Tuple<FileDetectionInfo, List<string>, List<string>>(fileDetectionRule, fileNameList,
-                                recipientForDirectory);
+                                missingRecipients);
                             nonValidatedList.Add(valuePair);
                         }
                     }
@@ -93,12 +93,12 @@ namespace BelsaZo.Helpers
                     ValidatePrefixOperator(files, fileDetectionRule, ref rFiles, ref isPrefSuf);
                     if (isPrefSuf)
                     {
-                        var recipientForDirectory = GetMissingRecipientsList(recipients, fileDetectionRule);
-                        if (recipientForDirectory.Count > 0)
+                        var missingRecipients = GetMissingRecipientsList(recipients, fileDetectionRule);
+                        if (missingRecipients.Count > 0)
                         {
                             var fileNameList = rFiles.Select(t => Path.GetFileName(t)).ToList();
                             var valuePair = new Tuple<FileDetectionInfo, List<string>, List<string>>(fileDetectionRule, fileNameList,
-                                recipientForDirectory);
+                                missingRecipients);
                             nonValidatedList.Add(valuePair);
                         }
                     }
@@ -106,8 +106,7 @@ namespace BelsaZo.Helpers
             }
             if (nonValidatedList.Count > 0)
             {
-                var dialogResult = ShowValidationView(nonValidatedList, action);
-                return dialogResult;
+                return ShowValidationView(nonValidatedList, action);
             }
             // If there are no rules, or no rule has a disallowed recipient, the send is allowed
             // without showing any UI.
@@ -199,32 +198,32 @@ namespace BelsaZo.Helpers
         {
             Logger.LogInfo("Invalid rules found. Opening up the File attachment violation view");
             var list = new List<FileDetectionViolation>();
-            foreach(var validationRuleWithRecipinetList in nonValidatedList)
+            foreach(var validationRuleWithRecipientList in nonValidatedList)
             {
-                var fdrInfo = validationRuleWithRecipinetList.Item1;
-                var attachmentList = validationRuleWithRecipinetList.Item2;
-                var recipientInfo = validationRuleWithRecipinetList.Item3;
+                var fdrInfo = validationRuleWithRecipientList.Item1;
+                var attachmentList = validationRuleWithRecipientList.Item2;
+                var missingRecipients = validationRuleWithRecipientList.Item3;
                 
                 // All disallowed recipients are joined with "; " and shown alike on every row for
                 // this rule.
-                var recipients = string.Join("; ", recipientInfo);
+                var recipients = string.Join("; ", missingRecipients);
                 if (!string.IsNullOrEmpty(fdrInfo.Prefix) && !string.IsNullOrEmpty(fdrInfo.Suffix))
                 {
                     // Files that match neither the prefix nor the suffix are reported first, in an
                     // entry of their own. They are then removed from the list so the next step
                     // cannot report them a second time.
-                    List<string> prefixOnly = attachmentList.Where(t => !Path.GetFileNameWithoutExtension(t).Trim().StartsWith(fdrInfo.Prefix, System.StringComparison.InvariantCultureIgnoreCase) && ! Path.GetFileNameWithoutExtension(t).Trim().EndsWith(fdrInfo.Suffix, System.StringComparison.InvariantCultureIgnoreCase)).ToList();
-                    if (prefixOnly.Count > 0)
+                    List<string> matchingNeither = attachmentList.Where(t => !Path.GetFileNameWithoutExtension(t).Trim().StartsWith(fdrInfo.Prefix, System.StringComparison.InvariantCultureIgnoreCase) && ! Path.GetFileNameWithoutExtension(t).Trim().EndsWith(fdrInfo.Suffix, System.StringComparison.InvariantCultureIgnoreCase)).ToList();
+                    if (matchingNeither.Count > 0)
                     {
                         list.Add(new FileDetectionViolation()
                         {
-                            Attachment = string.Join(", ", prefixOnly.Select(t => System.IO.Path.GetFileName(t)).ToList()),
+                            Attachment = string.Join(", ", matchingNeither.Select(t => System.IO.Path.GetFileName(t)).ToList()),
                             Recipients = recipients,
                             Id = fdrInfo.Id
                         });
                         // This removal must stay ahead of the prefix/suffix query below. Without
                         // it, the same file name could appear in two violation rows.
-                        attachmentList = attachmentList.Except(prefixOnly).ToList();
+                        attachmentList = attachmentList.Except(matchingNeither).ToList();
                     }
 
                     // PrefixOp AND requires both parts to match. Any other operator accepts either
@@ -325,11 +324,10 @@ namespace BelsaZo.Helpers
             {
                 list.AddRange(recipients.Where(t => t.Type == RecipientType.Bcc).Select(t => t.Email));
             }
-            List<string> ruleEmails = fileDetectionRule.Emails;
             // Addresses the rule allows are removed from the result. Except also drops duplicates
             // and ignores letter case. For example, To [a@x, B@x, a@x] with allowed [b@x] gives
             // [a@x].
-            return list.Except(ruleEmails, StringComparer.InvariantCultureIgnoreCase).ToList();
+            return list.Except(fileDetectionRule.Emails, StringComparer.InvariantCultureIgnoreCase).ToList();
         }
     }
 }

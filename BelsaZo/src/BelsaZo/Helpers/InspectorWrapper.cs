@@ -89,8 +89,8 @@ namespace BelsaZo.Helpers
             {
                 _uploadView = new UploadFilesView(_contextId);
 
-                var cxt = Globals.ThisAddIn.Application.ActiveWindow();
-                OfficeWin32Window officeWin32Window = new OfficeWin32Window(cxt);
+                var activeWindow = Globals.ThisAddIn.Application.ActiveWindow();
+                OfficeWin32Window officeWin32Window = new OfficeWin32Window(activeWindow);
 
                 var interop = new WindowInteropHelper(_uploadView);
                 // Owning the WPF window by the Outlook window handle keeps it above the compose
@@ -138,8 +138,8 @@ namespace BelsaZo.Helpers
                     _settingsView = new SettingsView(_contextId, new List<string>(), showManagedLinks);
                 }
 
-                var cxt = Globals.ThisAddIn.Application.ActiveWindow();
-                OfficeWin32Window officeWin32Window = new OfficeWin32Window(cxt);
+                var activeWindow = Globals.ThisAddIn.Application.ActiveWindow();
+                OfficeWin32Window officeWin32Window = new OfficeWin32Window(activeWindow);
 
                 var interop = new WindowInteropHelper(_settingsView);
                 interop.Owner = officeWin32Window.Handle;
@@ -199,9 +199,9 @@ namespace BelsaZo.Helpers
                 var addresses = _mailItem.GetRecipientsAddress();
                 // Only addresses returned by ReadRecipients are added. The current addresses are
                 // passed in so it can compare against them.
-                var readResipients = Utilities.ReadRecipients(obj.Links, addresses);
+                var newRecipients = Utilities.ReadRecipients(obj.Links, addresses);
 
-                foreach (var item in readResipients)
+                foreach (var item in newRecipients)
                 {
                     _mailItem.Recipients.Add(item);
                 }
@@ -490,12 +490,12 @@ namespace BelsaZo.Helpers
             Logger.LogInfo($"Links Count: {this._links?.Count}");
             // Every link gets the same send time, recipient list and subject. Recipient addresses
             // are read before the loop, so all links share one list.
-            foreach (var item1 in _links)
+            foreach (var link in _links)
             {
-                item1.SenderEmail = sender;
-                item1.EmailSent = now;
-                item1.Emails = addresses;
-                item1.Subject = item.Subject;
+                link.SenderEmail = sender;
+                link.EmailSent = now;
+                link.Emails = addresses;
+                link.Subject = item.Subject;
             }
 
             IConfigService configService = SimpleIoc.Default.GetInstance<IConfigService>();
@@ -503,7 +503,7 @@ namespace BelsaZo.Helpers
             // The server links are refreshed before the FTP links are merged and the config is
             // saved.
             await UpdateLinks(config);
-            Logger.LogInfo($"Saving links to config file");
+            Logger.LogInfo("Saving links to config file");
             foreach (var lnk in _links)
             {
                 // FTP links are added to the config only when no stored link has the same Path.
@@ -522,14 +522,14 @@ namespace BelsaZo.Helpers
         private async Task UpdateLinks(Config config)
         {
             Logger.LogInfo("Updating links");
-            var toUpdatedItems = this._links.Where(t => t.Host == HostType.RalbeTec)?.ToList();
+            var ralbeTecLinks = this._links.Where(t => t.Host == HostType.RalbeTec)?.ToList();
             var ralbeTecAccountService = SimpleIoc.Default.GetInstance<IRalbeTecAccountService>();
-            if (toUpdatedItems?.Count > 0)
+            if (ralbeTecLinks?.Count > 0)
             {
                 // Send details for RalbeTec links are pushed to the service before the full link
                 // list is fetched back. An exception here is not caught and ends the update before
                 // the config is saved.
-                await ralbeTecAccountService.UpdateLinksAsync(toUpdatedItems.ToList());
+                await ralbeTecAccountService.UpdateLinksAsync(ralbeTecLinks.ToList());
             }
             try
             {

@@ -26,7 +26,7 @@ namespace BelsaZo.Helpers
         /// text {1} and link {2}. Without one they are text {0} and link {1}. Any literal braces in
         /// the template must be doubled, or string.Format throws FormatException.
         /// </summary>
-        internal static string InjectHtmlInBody(string ftpLink,string hTMLBody, string imagePropertyId, string imagePath)
+        internal static string InjectHtmlInBody(string ftpLink,string htmlBody, string imagePropertyId, string imagePath)
         {
             string defaultHtml = Utils.GetDefaultFileUploadTemplate(true);
             HtmlDocument htmlDoc = new HtmlDocument();
@@ -73,7 +73,7 @@ namespace BelsaZo.Helpers
             finalHtml = "<table class=MsoTableGrid border=0 cellspacing=0 cellpadding=0 style='border-collapse:collapse;border:none'>" + tableString + "</table>";
 
             // Replace swaps every occurrence. A body without the marker comes back unchanged.
-            return hTMLBody.Replace("${html}", finalHtml);
+            return htmlBody.Replace("${html}", finalHtml);
 
             
         }

@@ -101,12 +101,11 @@ namespace BelsaZo.Models
         {
             get
             {
-                var shareInfo = new ShareInfo()
+                return new ShareInfo()
                 {
                     Text = this.Name,
                     Address = this.Host == HostType.FTP ? $"ftp://{this.Account.Server}{this.Path}" : null
                 };
-                return shareInfo;
             }
         }
         public string Name { get; set; }
@@ -147,7 +146,7 @@ namespace BelsaZo.Models
 
         internal UploadedFileInfo ToUploadedFileInfo()
         {
-            var uploadedFileInfo = new UploadedFileInfo()
+            return new UploadedFileInfo()
             {
                 Name = Name,
                 Created = Created,
@@ -168,7 +167,6 @@ namespace BelsaZo.Models
                 LastDownloaded = LastDownloaded,
                 TransferId = TransferId
             };
-            return uploadedFileInfo;
         }
     }
 }

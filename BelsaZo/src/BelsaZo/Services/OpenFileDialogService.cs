@@ -51,8 +51,7 @@ namespace BelsaZo.Services
                 OpenFileDialog dlg = new OpenFileDialog();
                 // Allows picking several files at once, each becoming its own entry.
                 dlg.Multiselect = true;
-                var rs = dlg.ShowDialog();
-                if (rs == true)
+                if (dlg.ShowDialog() == true)
                 {
                     foreach (var item in dlg.FileNames)
                     {
