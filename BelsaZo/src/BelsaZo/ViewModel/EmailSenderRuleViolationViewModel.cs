@@ -86,9 +86,8 @@ namespace BelsaZo.ViewModel
             await UpdateRule(Handlers.Authorized, e.Item);
         }
 
-        private async Task UpdateRule(Handlers handler, EmailSenderRuleViolation item)
+        private async Task UpdateRule(Handlers handler, EmailSenderRuleViolation selected)
         {
-            var selected = item;
             if (handler == Handlers.Authorized)
             {
                 Logger.LogInfo("Authorized handler is called");
@@ -122,9 +121,9 @@ namespace BelsaZo.ViewModel
                 {
                     if (rule.Option == RecipientOption.Always)
                     {
-                        foreach (var id in selected.Recipients.Split(new string[] { ",", ";", "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList())
+                        foreach (var recipient in selected.Recipients.Split(new string[] { ",", ";", "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList())
                         {
-                            rule.Emails.Remove(id);
+                            rule.Emails.Remove(recipient);
                         }
                     }
                 }
@@ -132,9 +131,9 @@ namespace BelsaZo.ViewModel
                 {
                     if (rule.Option == RecipientOption.Never)
                     {
-                        foreach (var id in selected.Recipients.Split(new string[] { ",", ";", "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList())
+                        foreach (var recipient in selected.Recipients.Split(new string[] { ",", ";", "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList())
                         {
-                            rule.Emails.Remove(id);
+                            rule.Emails.Remove(recipient);
                         }
                     }
                     else
@@ -162,9 +161,9 @@ namespace BelsaZo.ViewModel
 
             }
 
-            var authorized = EmailSenderRulesList.Where(t => t.IsAuthorized == true).Count();
-            var ignored = EmailSenderRulesList.Where(t => t.IsIgnored == true).Count();
-            IsEnabled = (authorized + ignored == EmailSenderRulesList.Count) ? true : false;
+            var authorized = EmailSenderRulesList.Where(t => t.IsAuthorized).Count();
+            var ignored = EmailSenderRulesList.Where(t => t.IsIgnored).Count();
+            IsEnabled = authorized + ignored == EmailSenderRulesList.Count;
         }
     }
 }

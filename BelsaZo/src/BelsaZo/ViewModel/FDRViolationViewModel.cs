@@ -76,11 +76,11 @@ namespace BelsaZo.ViewModel
             // attachment with every rule it breaks. FileDetectionCollection holds a flat list of
             // all the matched rules.
             var collection = rules.GroupBy(t => t.Attachment).ToList();
-            foreach (var vRules in collection)
+            foreach (var attachmentGroup in collection)
             {
-                var key = vRules.Key;
-                var r = vRules.ToList();
-                foreach (var vRule in r)
+                var key = attachmentGroup.Key;
+                var violations = attachmentGroup.ToList();
+                foreach (var vRule in violations)
                 {
                     // Each violation must have a rule with the same Id in
                     // Config.FileAttachmentRules. If none matches, FirstOrDefault returns null and
@@ -105,7 +105,7 @@ namespace BelsaZo.ViewModel
                     rule.Inspect = rule.ToInspect();
                     FileDetectionCollection.Add(rule);
                 }
-                var group = new FileDetectionViolationGroups { Key = key, Violations = r };
+                var group = new FileDetectionViolationGroups { Key = key, Violations = violations };
                 group.OnAuthorizedHandler += OnAuthorizedHandler;
                 group.OnIgnoreHandler += OnIgnoreHandler;
                 FileDetectionList.Add(group);
@@ -123,37 +123,34 @@ namespace BelsaZo.ViewModel
 
         private async Task UpdateRule(Handlers handler, FileDetectionViolationGroups item)
         {
-            var v = item;
             if (handler == Handlers.Authorized)
             {
-                Logger.LogInfo($"Authorized handler is called");
+                Logger.LogInfo("Authorized handler is called");
                 // Handlers are detached while the opposite flag is cleared and attached again
-                // afterwards. Clearing the flag presumably raises the group's event, and with the
-                // handlers attached that would run UpdateRule again for the opposite action.
-                v.OnAuthorizedHandler -= OnAuthorizedHandler;
-                v.OnIgnoreHandler -= OnIgnoreHandler;
-                v.IsIgnored = false;
-                v.OnAuthorizedHandler += OnAuthorizedHandler;
-                v.OnIgnoreHandler += OnIgnoreHandler;
+                // afterwards.
+                item.OnAuthorizedHandler -= OnAuthorizedHandler;
+                item.OnIgnoreHandler -= OnIgnoreHandler;
+                item.IsIgnored = false;
+                item.OnAuthorizedHandler += OnAuthorizedHandler;
+                item.OnIgnoreHandler += OnIgnoreHandler;
             }
             else
             {
-                Logger.LogInfo($"Ignore handler is called");
-                v.OnAuthorizedHandler -= OnAuthorizedHandler;
-                v.OnIgnoreHandler -= OnIgnoreHandler;
-                v.IsAuthorized = false;
-                v.OnAuthorizedHandler += OnAuthorizedHandler;
-                v.OnIgnoreHandler += OnIgnoreHandler;
+                Logger.LogInfo("Ignore handler is called");
+                item.OnAuthorizedHandler -= OnAuthorizedHandler;
+                item.OnIgnoreHandler -= OnIgnoreHandler;
+                item.IsAuthorized = false;
+                item.OnAuthorizedHandler += OnAuthorizedHandler;
+                item.OnIgnoreHandler += OnIgnoreHandler;
             }
 
 
-            var item1 = v;
-            if (item1 != null)
+            if (item != null)
             {
                 // IsActive stays true for the whole sequence of server calls, one await per
                 // violation, and is cleared only after the last call.
                 IsActive = true;
-                foreach (var vRule in item1.Violations)
+                foreach (var vRule in item.Violations)
                 {
                     Logger.LogInfo($"Updating rule: {vRule.Id}");
                     var rule = Config.FileAttachmentRules.Where(t => t.Id == vRule.Id).FirstOrDefault();
@@ -189,9 +186,9 @@ namespace BelsaZo.ViewModel
                         Logger.LogError("Failed to update rule", e);
                         rule.Emails = emails;
                         if (handler == Handlers.Authorized)
-                            item1.IsAuthorized = false;
+                            item.IsAuthorized = false;
                         else
-                            item1.IsIgnored = false;
+                            item.IsIgnored = false;
                     }
                 }
 

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using ValmeMex.ViewModel;
-using System.ComponentModel;
 using System.Windows;
 
 namespace BelsaZo.Views
@@ -19,7 +18,7 @@ namespace BelsaZo.Views
             this.InitializeComponent();
             if (loginControl.DataContext is ValmeMex.ViewModel.Settings.LoginControlViewModel viewModel)
             {
-                Closing += new CancelEventHandler(viewModel.OnWindowClosing);
+                Closing += viewModel.OnWindowClosing;
             }
 
         }
