@@ -182,7 +182,7 @@ namespace ValmeMex.ViewModel
 
         #region Commands
 
-        #region OnRecipientMessageReceived
+        #region OnRecipientAccountMessageReceived
         private void OnRecipientAccountMessageReceived(RecipientAccountMessage obj)
         {
             // Null means a new recipient: fields and id are cleared, but SelectedServer is kept

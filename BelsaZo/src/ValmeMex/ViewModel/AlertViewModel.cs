@@ -28,8 +28,7 @@ namespace ValmeMex.ViewModel
         {
             Links.Clear();
 
-            var uploadFileInfoList = expiredLinks.ToUploadFileInfoModelCollection();
-            Links.AddRange(uploadFileInfoList);
+            Links.AddRange(expiredLinks.ToUploadFileInfoModelCollection());
         }
     }
 }

@@ -70,14 +70,14 @@ namespace ValmeMex.ViewModel
             Logger.LogInfo("OnUserLoginMessageReceived");
             if (obj.User != null)
             {
-                Logger.LogInfo($"Account signed in: {true}");
+                Logger.LogInfo("Account signed in: True");
                 IsSignedIn = true;
                 Title = "User Details";
                 Image = @"/ValmeMex;component/Resources/userdetails32x32.png";
             }
             else
             {
-                Logger.LogInfo($"Account signed in: {false}");
+                Logger.LogInfo("Account signed in: False");
                 IsSignedIn = false;
                 _configService.GetConfig().RalbeTecAccounts.Clear();
                 _configService.GetConfig().RalbeTecAccount = null;
@@ -124,8 +124,8 @@ namespace ValmeMex.ViewModel
                 try
                 {
                     Logger.LogInfo("Checking add-in update");
-                    AppUpdater threadedAppUpdater = new AppUpdater();
-                    await threadedAppUpdater.CheckForUpdates();
+                    AppUpdater appUpdater = new AppUpdater();
+                    await appUpdater.CheckForUpdates();
                 }
                 catch (Exception ex)
                 {

@@ -403,10 +403,10 @@ namespace ValmeMex.ViewModel
                                     deletedFiles.Add(file);
                                     // Stored FTP links are matched by path. Ralbetec links below
                                     // are matched by hash.
-                                    var filePath = Config.FtpLinks.FirstOrDefault(t => t.Path == file.Path);
-                                    if (filePath != null)
+                                    var storedLink = Config.FtpLinks.FirstOrDefault(t => t.Path == file.Path);
+                                    if (storedLink != null)
                                     {
-                                        Config.FtpLinks.Remove(filePath);
+                                        Config.FtpLinks.Remove(storedLink);
                                         isConfigChanged = true;
 
                                     }
@@ -435,11 +435,11 @@ namespace ValmeMex.ViewModel
                             deletedFiles.AddRange(selectedFiles);
                             foreach(var item in selectedFiles)
                             {
-                                var filePath =
+                                var storedLink =
                                     Config.RalbetecLinks.FirstOrDefault(t => t.Hash == ((CloudFile)item).Hash);
-                                if (filePath != null)
+                                if (storedLink != null)
                                 {
-                                    Config.RalbetecLinks.Remove(filePath);
+                                    Config.RalbetecLinks.Remove(storedLink);
                                     isConfigChanged = true;
 
                                 }
@@ -712,11 +712,11 @@ namespace ValmeMex.ViewModel
                     string destinationPath = fileModel.Path.Substring(0, fileModel.Path.LastIndexOf('/') + 1) + fileModel.Name;
                     await _ftpClientService.RenameFilesAsync(sourcePath, destinationPath, _cancellationToken.Token);
                     fileModel.Path = destinationPath;
-                    var filePath = Config.FtpLinks.FirstOrDefault(t => t.Path == sourcePath);
-                    if (filePath != null)
+                    var storedLink = Config.FtpLinks.FirstOrDefault(t => t.Path == sourcePath);
+                    if (storedLink != null)
                     {
-                        filePath.Path = fileModel.Path;
-                        filePath.Name = fileModel.Name;
+                        storedLink.Path = fileModel.Path;
+                        storedLink.Name = fileModel.Name;
                         ConfigService.SaveConfig();
 
                     }
@@ -743,12 +743,12 @@ namespace ValmeMex.ViewModel
                         fileModel.SharePath = ((CloudFile)result).SharePath;
                         // The hash is used to find the stored link, and it does not change when the
                         // file is renamed.
-                        var filePath = Config.RalbetecLinks.FirstOrDefault(t => t.Hash == fileModel.Hash);
-                        if (filePath != null)
+                        var storedLink = Config.RalbetecLinks.FirstOrDefault(t => t.Hash == fileModel.Hash);
+                        if (storedLink != null)
                         {
-                            filePath.Path = fileModel.Path;
-                            filePath.Name = fileModel.Name;
-                            filePath.Hash = fileModel.Hash;
+                            storedLink.Path = fileModel.Path;
+                            storedLink.Name = fileModel.Name;
+                            storedLink.Hash = fileModel.Hash;
                             ConfigService.SaveConfig();
 
                         }

@@ -1116,19 +1116,19 @@ namespace ValmeMex.ViewModel
             // The caller's list is reused; after this it holds only the archive.
             files.Clear();
 
-            var file2 = new UploadMetadata
+            var zipFile = new UploadMetadata
             {
                 Path = zippedFileName,
                 Name = Path.GetFileName(zippedFileName),
                 Size = new FileInfo(zippedFileName).Length
             };
 
-            files.Add(file2);
+            files.Add(zipFile);
             if (update)
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    Files.Add(file2);
+                    Files.Add(zipFile);
                 });
             }
         }
@@ -1210,8 +1210,8 @@ namespace ValmeMex.ViewModel
         /// </summary>
         public async void ExecuteDeleteCommand(object data)
         {
-            UploadMetadata dat = (data as UploadMetadata);
-            if (dat.IsUploadCompleted)
+            UploadMetadata file = (data as UploadMetadata);
+            if (file.IsUploadCompleted)
             {
                 var result = _messageService.ShowMessage("This will remove the file from the server, and the message. Continue?", "RalbeTec", MessageBoxType.Question);
                 // ShowMessage returns bool?; a dismissed dialog (null) counts as no.
@@ -1221,17 +1221,17 @@ namespace ValmeMex.ViewModel
                     try
                     {
                         IsValidating = true;
-                        ValidationText = "Deleting file: " + dat.Name + "...";
+                        ValidationText = "Deleting file: " + file.Name + "...";
                         if (_cancellationToken == null) _cancellationToken = new CancellationTokenSource();
-                        var deleteResult = await _ftpClientService.DeleteFileAsync(dat.UploadPath, _cancellationToken.Token);
+                        var deleteResult = await _ftpClientService.DeleteFileAsync(file.UploadPath, _cancellationToken.Token);
                         if (deleteResult)
                         {
-                            Logger.LogInfo("File deleted: " + dat.Name);
+                            Logger.LogInfo("File deleted: " + file.Name);
 
                         }
                         else
                         {
-                            Logger.LogInfo("File not deleted: " + dat.Name);
+                            Logger.LogInfo("File not deleted: " + file.Name);
                         }
 
                         ValidationText = "Updating compose message...";
@@ -1239,11 +1239,11 @@ namespace ValmeMex.ViewModel
                         await Task.Delay(500);
                         // The entry is removed from the list even when the server reports the file
                         // was not deleted.
-                        Files.Remove(dat);
+                        Files.Remove(file);
                         // Remove the link from the email body
                         MessengerHelper.BroadcastMessage(new ShareLinkMessage()
                         {
-                            Links = new List<UploadedFileInfo>() { new UploadedFileInfo() { Name = dat.Name, Path = dat.UploadPath } },
+                            Links = new List<UploadedFileInfo>() { new UploadedFileInfo() { Name = file.Name, Path = file.UploadPath } },
                             LinkPosition = LinkPosition,
                             Action = ShareLinkAction.Remove
                         }, _token);
@@ -1269,7 +1269,7 @@ namespace ValmeMex.ViewModel
             }
             else
             {
-                Files.Remove(dat);
+                Files.Remove(file);
             }
         }
 
@@ -1354,7 +1354,7 @@ namespace ValmeMex.ViewModel
                 IsControlsDisabled = false;
                 _messageService.ShowRalbetecDialog("Please go to the File Manager under Settings to free up more space. Alternatively, you can also access your online account and go to the 'Outlook' subfolder.", CloudType.Ralbetec);
             }
-            catch (UnauthorizedException ex) // // api token expired
+            catch (UnauthorizedException ex) // api token expired
             {
                 IsActive = false;
                 IsControlsDisabled = false;
@@ -1382,7 +1382,6 @@ namespace ValmeMex.ViewModel
                     //at the first time when we hit accounts link
                     //means we already have a token
                     ((RalbeTecAccount)SelectedAccount).IsReAuthRequired = true;
-                    var isdisabled = ((RalbeTecAccount)SelectedAccount).IsDisabled;
                 }
 
                 // Clearing the account forces the user to choose or re-authenticate before
@@ -1419,11 +1418,11 @@ namespace ValmeMex.ViewModel
         public void ExecutePasswordChange(object obj)
         {
 
-            var txtpassord = obj as PasswordBox;
+            var passwordBox = obj as PasswordBox;
 
-            if (txtpassord != null)
+            if (passwordBox != null)
             {
-                _password = txtpassord.Password;
+                _password = passwordBox.Password;
                 if (!string.IsNullOrEmpty(_password))
                 {
                     IsEnabledZipSendPassword = true;
@@ -1467,10 +1466,7 @@ namespace ValmeMex.ViewModel
         {
             // Total is in bytes and the configured limit in megabytes. Example: a limit of 10
             // allows up to 10,485,759 bytes; exactly 10 MB is refused.
-            var maxSize = Total < Config.Attachment.Size * 1024.00 * 1024.00;
-            if (maxSize)
-                return true;
-            return false;
+            return Total < Config.Attachment.Size * 1024.00 * 1024.00;
 
         }
         /// <summary>
@@ -1638,20 +1634,19 @@ namespace ValmeMex.ViewModel
             }
 
             // Total is the size of every listed file, with folders walked recursively, including
-            // files already uploaded; total is summed but never used. Example: a 3 MB file plus a
+            // files already uploaded. Example: a 3 MB file plus a
             // folder holding files of 1 MB and 2 MB gives Total 6 MB and Count 3.
             if (Files.Count > 0)
             {
                 var dir = Files.Where(t => t.IsDirectory).ToList();
                 long size = 0;
-                long total = 0;
                 int filecount = 0;
                 foreach (var f in dir)
                 {
                     var fs = Directory.GetFiles(f.Path, "*", SearchOption.AllDirectories);
-                    foreach (var fl in fs)
+                    foreach (var file in fs)
                     {
-                        size = size + new System.IO.FileInfo(fl).Length;
+                        size = size + new System.IO.FileInfo(file).Length;
 
                     }
                     filecount = filecount + fs.Length;
@@ -1659,9 +1654,8 @@ namespace ValmeMex.ViewModel
 
                 foreach (var f in Files.Where(t => t.IsDirectory == false).ToList())
                 {
-                    var fl = new System.IO.FileInfo(f.Path).Length;
-                    total = total + fl;
-                    size = size + fl;
+                    var length = new System.IO.FileInfo(f.Path).Length;
+                    size = size + length;
                     filecount++;
                 }
 
@@ -1759,7 +1753,7 @@ namespace ValmeMex.ViewModel
                 CloudType = CloudType.FTP;
                 // An FTP host is preselected by its IsDefault flag; a cloud account by name
                 // against DefaultRalbetecAccountName.
-                SelectedAccount = Config.Accounts?.Cast<BaseAccount>().ToList().Where(t => t.IsDefault).FirstOrDefault();
+                SelectedAccount = Config.Accounts?.ToList().Where(t => t.IsDefault).FirstOrDefault();
 
                 if (SelectedAccount != null)
                 {
@@ -1776,7 +1770,7 @@ namespace ValmeMex.ViewModel
 
                 if (!string.IsNullOrEmpty(Config.DefaultRalbetecAccountName))
                 {
-                    SelectedAccount = Config.RalbeTecAccounts?.Cast<BaseAccount>().ToList().
+                    SelectedAccount = Config.RalbeTecAccounts?.ToList().
                                  Where(t => t.Name.Equals(Config.DefaultRalbetecAccountName)).FirstOrDefault();
 
                     if (SelectedAccount != null)

@@ -119,7 +119,7 @@ namespace ValmeMex.ViewModel.Settings
 
             // Selecting the first account on load gives the page a current item when accounts
             // exist.
-            HasAccounts = _ftpAccounts.Count > 0 ? true : false;
+            HasAccounts = _ftpAccounts.Count > 0;
             if (HasAccounts)
                 SelectedFtpAccount = _ftpAccounts[0];
         }
@@ -171,7 +171,7 @@ namespace ValmeMex.ViewModel.Settings
                 _ftpAccounts.Add(obj.Ftp);
             }
             FtpCollectionView.Refresh();
-            HasAccounts = _ftpAccounts.Count > 0 ? true : false;
+            HasAccounts = _ftpAccounts.Count > 0;
             _ftpViewService.CloseDialog();
             ConfigService.SaveConfig();
         }
@@ -240,7 +240,7 @@ namespace ValmeMex.ViewModel.Settings
                         }
                         RecipientCollectionView.Refresh();
                     }
-                    HasAccounts = _ftpAccounts.Count > 0 ? true : false;
+                    HasAccounts = _ftpAccounts.Count > 0;
                     FtpCollectionView.Refresh();
                 }
                 else
@@ -385,7 +385,7 @@ namespace ValmeMex.ViewModel.Settings
         /// </summary>
         public void ExecuteCancelCommand()
         {
-            Logger.LogInfo($"ExecuteCancelCommand");
+            Logger.LogInfo("ExecuteCancelCommand");
             _cancellationToken.Cancel();
             IsActive = false;
         }
@@ -416,7 +416,7 @@ namespace ValmeMex.ViewModel.Settings
         {
             FtpCollectionView.Refresh();
             RecipientCollectionView.Refresh();
-            HasAccounts = _ftpAccounts.Count > 0 ? true : false;
+            HasAccounts = _ftpAccounts.Count > 0;
         }
     }
 }

@@ -137,7 +137,7 @@ namespace ValmeMex.ViewModel.Settings
             LinksViewSource = new CollectionViewSource { Source = Links };
             LinksViewSource.Filter += LinksViewSource_Filter;
             EditExpiryCommand = new RelayCommand<object>(ExecuteEditExpiryCommand);
-            RemoveExpiryCommand = new RelayCommand<object>(ExecuteRemoveExpiryCommand); ;
+            RemoveExpiryCommand = new RelayCommand<object>(ExecuteRemoveExpiryCommand);
             ChangeLinkCommand = new RelayCommand<object>(ExecuteChangeLinkCommand);
             ChangeLinksCommand = new RelayCommand(ExecuteChangeLinksCommand, CanExecuteOnMultipleSelect);
             LinksExpiryCommand = new RelayCommand(ExecuteLinksExpiryCommand, CanExecuteOnMultipleSelect);
@@ -440,13 +440,13 @@ namespace ValmeMex.ViewModel.Settings
                     DateTime now = DateTime.Now;
                     foreach (var info in ralbeTecLinks)
                     {
-                        var config = Config.RalbetecLinks.Where(t => t.Id == info.Id).FirstOrDefault();
-                        if (config != null)
+                        var storedLink = Config.RalbetecLinks.Where(t => t.Id == info.Id).FirstOrDefault();
+                        if (storedLink != null)
                         {
-                            config.Path = info.Path;
-                            config.Hash = info.Hash;
-                            config.LastUpdated = now;
-                            config.IsPathChanged = true;
+                            storedLink.Path = info.Path;
+                            storedLink.Hash = info.Hash;
+                            storedLink.LastUpdated = now;
+                            storedLink.IsPathChanged = true;
                         }
 
                         var link = Links.Where(t => t.Id == info.Id).FirstOrDefault();
@@ -521,7 +521,6 @@ namespace ValmeMex.ViewModel.Settings
                 IsActive = true;
                 Message = "Deleting links...";
                 BaseAccount previousAccount = null;
-                BaseAccount account = null;
                 var connect = false;
                 bool isConfigChanged = false;
                 var ftpItems = items.Where(t => t.Host == HostType.FTP).ToList();
@@ -544,10 +543,10 @@ namespace ValmeMex.ViewModel.Settings
                         if (previousAccount != null && !previousAccount.Equals(item.Account))
                         {
                             previousAccount = item.Account;
-                            connect = await _ftpClientService.ConnectAsync(item.Account); ;
+                            connect = await _ftpClientService.ConnectAsync(item.Account);
                         }
 
-                        if (!connect && account is null)
+                        if (!connect)
                         {
                             Logger.LogError("FAILED to connect to server: " + item.Account.Server, new Exception("FAILED to connect to server"));
                             _messageService.ShowMessage("FAILED to connect to server: " + item.Account.Server, "Ralbetec", MessageBoxType.Error);
@@ -595,14 +594,14 @@ namespace ValmeMex.ViewModel.Settings
                 {
                     try
                     {                
-                        var links = ralbetecItems.Select(t => t.Id).ToList();
+                        var ids = ralbetecItems.Select(t => t.Id).ToList();
                         // Ralbetec links are deleted in one call. On success every id is removed
                         // from the list, from RalbetecLinks and from RalbetecDictionary.
-                        var isDeleted = await _ralbeTecClientService.DeleteLinksAsync(links, Config.RalbeTecAccount.AccountCredentials);
+                        var isDeleted = await _ralbeTecClientService.DeleteLinksAsync(ids, Config.RalbeTecAccount.AccountCredentials);
                         if (isDeleted)
                         {
                             isConfigChanged = true;
-                            foreach (var id in links)
+                            foreach (var id in ids)
                             {
                                 var link = Links.Where(t => t.Id == id).FirstOrDefault();
                                 if (link != null)

@@ -140,7 +140,7 @@ namespace ValmeMex.ViewModel.Settings
         /// </summary>
         public void ExecuteRestoreCommand()
         {
-            Logger.LogInfo($"ExecuteRestoreCommand");
+            Logger.LogInfo("ExecuteRestoreCommand");
             Config.Top.IsFooter = true;
             Config.Top.IsHeader = true;
             Config.Top.IsLinks = true;

@@ -134,11 +134,11 @@ namespace ValmeMex.ViewModel.Settings
                 RegisteredText = "Registered User";
                 // The refresh is marshalled to the add-in dispatcher, because the login message
                 // can arrive off the UI thread.
-                ThisAddIn.Dispatcher.Invoke(new Action(() =>
+                ThisAddIn.Dispatcher.Invoke(() =>
                 {
                     AccountsCollectionView.Refresh();
 
-                }));
+                });
                 // Both branches tell listeners in this context whether the account is active.
                 MessengerHelper.BroadcastMessage(new AccountMessage() { IsActive = IsSignedIn }, _contextId);
             }
@@ -256,9 +256,6 @@ namespace ValmeMex.ViewModel.Settings
                                     acc.Quota = loginAccount.Quota;
                                     acc.Usage = loginAccount.Usage;
                                 }
-                                // Reading UsagePercent only forces its getter to run after Quota
-                                // and Usage change; the result is thrown away.
-                                _ = acc.UsagePercent;
 
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
